@@ -1,0 +1,12 @@
+namespace DrateVan.PhonTunes.DataModel
+{
+    /// <summary>
+    /// Holds no state.
+    /// </summary>
+    public class AlbumDataModel
+    {
+        public AlbumDataModel()
+        {
+        }
+    }
+}
