@@ -5,7 +5,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using DrateVan.PhonTunes.ViewModel;
-using DrateVan.PhonTunes.ViewModel.Command;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using System.Resources;

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.PInvoke;
-using Common.Core;
 
 namespace DrateVan.PhonTunes
 {

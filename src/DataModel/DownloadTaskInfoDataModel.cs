@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using DrateVan.PhonTunes.Converters;
 using DrateVan.PhonTunes.ViewModel;
 
 namespace DrateVan.PhonTunes.DataModel

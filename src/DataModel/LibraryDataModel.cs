@@ -4,10 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.Mime;
-using DrateVan.PhonTunes.Helpers;
-using DrateVan.PhonTunes.HelperService;
 using DrateVan.PhonTunes.PInvoke;
-using DrateVan.PhonTunes.Tasks;
 using DrateVan.PhonTunes.ViewModel;
 using MediaType = DrateVan.PhonTunes.PInvoke.MediaType;
 

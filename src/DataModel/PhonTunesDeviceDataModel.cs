@@ -4,7 +4,6 @@ using System.Windows;
 using System.ComponentModel;
 
 using DrateVan.PhonTunes.ViewModel;
-using DrateVan.PhonTunes.DBControl;
 using DrateVan.PhonTunes.PInvoke;
 
 using TagLib;

@@ -5,9 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using DrateVan.PhonTunes.Utilities;
 using DrateVan.PhonTunes.PInvoke;
-using DrateVan.PhonTunes.View.Components;
 using DrateVan.PhonTunes.DataModel;
 
 namespace DrateVan.PhonTunes.DataModel

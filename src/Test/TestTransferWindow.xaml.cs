@@ -6,7 +6,6 @@ using System.Linq;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.ViewModel;
-using DrateVan.PhonTunes.Exchange;
 
 namespace DrateVan.PhonTunes.Test
 {

@@ -6,7 +6,6 @@ using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.Common;
 using System.Windows;
 using DrateVan.PhonTunes.ViewModel;
-using DrateVan.PhonTunes.Exchange;
 
 namespace DrateVan.PhonTunes.Test
 {

@@ -7,13 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 
 using DrateVan.PhonTunes;
-using DrateVan.PhonTunes.Event;
 using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.ViewModel;
 using DrateVan.PhonTunes.DataModel;
-using DrateVan.PhonTunes.Service;
-using DrateVan.PhonTunes.iOSPlatform;
-using DrateVan.PhonTunes.Types;
 
 namespace DrateVan.PhonTunes.Test
 {

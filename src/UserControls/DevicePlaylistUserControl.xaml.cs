@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.ViewModel;
-using DrateVan.PhonTunes.ViewModel.ComputerData;
 using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.PInvoke;
 

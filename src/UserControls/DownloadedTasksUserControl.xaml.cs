@@ -7,12 +7,10 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using DrateVan.PhonTunes.Common;
-using DrateVan.PhonTunes.Common.UIControls;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.ViewModel;
 using System.IO;
-using DrateVan.PhonTunes.ConverterModel;
 
 namespace DrateVan.PhonTunes.UserControls
 {

@@ -1,13 +1,8 @@
 namespace DrateVan.PhonTunes.UserControls
 {
-	using DownloadManager;
-	using DrateVan.MusicDownloaderLib;
 	using DrateVan.PhonTunes;
-	using DrateVan.PhonTunes.Core;
-	using DrateVan.PhonTunes.Dialogs;
 	using DrateVan.PhonTunes.DataModel;
 	using DrateVan.PhonTunes.Properties;
-	using DrateVan.PhonTunes.Services;
 	using DrateVan.PhonTunes.UIControls;
 	using DrateVan.PhonTunes.ViewModel;
 	using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using DrateVan.PhonTunes.Common;
-using DrateVan.PhonTunes.Log;
 using DrateVan.PhonTunes.ViewModel;
 using System.Windows;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DrateVan.PhonTunes.Contants;
 using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.ViewModel;
 namespace DrateVan.PhonTunes.UserControls

@@ -1,5 +1,4 @@
 using DrateVan.PhonTunes.Common;
-using DrateVan.PhonTunes.Log;
 
 namespace DrateVan.PhonTunes.ViewModel
 {

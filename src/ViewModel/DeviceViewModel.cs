@@ -1,7 +1,6 @@
 using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
-using DrateVan.PhonTunes.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

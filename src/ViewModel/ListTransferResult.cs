@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.Common;
 using System.Runtime.InteropServices;
-using DrateVan.PhonTunes.Log;
 
 namespace DrateVan.PhonTunes.ViewModel
 {

@@ -9,7 +9,6 @@ using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.UserControls;
-using DrateVan.PhonTunes.View;
 namespace DrateVan.PhonTunes.ViewModel
 {
     using System.Windows.Controls;

@@ -6,10 +6,8 @@ using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.DataModel;
 using System.Windows.Data;
 using System.ComponentModel;
-using DrateVan.PhonTunes.DataModel.Extension;
 using DrateVan.PhonTunes.PInvoke;
 using System.Collections;
-using DrateVan.PhonTunes.Exceptions;
 using System.Windows.Threading;
 using System.Windows;
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using DrateVan.PhonTunes.UIControls;
 using System.Windows.Controls;
-using Common.Core;
 
 namespace DrateVan.PhonTunes.player
 {
