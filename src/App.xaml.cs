@@ -5,7 +5,7 @@ using System.IO.Pipes;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using DrateVan.PhonTunes.UserControls;
+using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.ViewModel;
 using Microsoft.Shell;
 
@@ -19,6 +19,7 @@ namespace DrateVan.PhonTunes
         private const string SINGLE_INSTANCE_NAME = "DrateVan.PhonTunes.SingleInstance";
 
         private Mutex _singleInstanceMutex;
+        private SortingCondition _currentSortingCondition;
         private BitmapImage _okIconImage;
         private BitmapImage _failureIconImage;
         private BitmapImage _warningIconImage;
@@ -40,6 +41,26 @@ namespace DrateVan.PhonTunes
         }
 
         public Window ApplicationMainWindow { get; set; }
+
+        public MainViewModel MainViewModel { get; set; }
+
+        /// <summary>
+        /// Raised when the sorting of the song lists changes.
+        /// </summary>
+        public event EventHandler SortingConditionChanged;
+
+        public SortingCondition CurrentSortingCondition
+        {
+            get { return _currentSortingCondition; }
+            set
+            {
+                _currentSortingCondition = value;
+                if (SortingConditionChanged != null)
+                {
+                    SortingConditionChanged(this, EventArgs.Empty);
+                }
+            }
+        }
 
         public BitmapImage OkIconImage
         {

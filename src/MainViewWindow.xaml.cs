@@ -667,9 +667,9 @@ namespace DrateVan.PhonTunes
                 // second click on the same column only flips the direction.
                 if (!object.Equals(_currentSorterColumnHeader, headerClicked))
                 {
-                    // The header Tag holds the column number as a string, 0 to 6 in the XAML (Name
-                    // through Date Added). It is cast straight to SortColumnType, so the Tag
-                    // values must match that enum's values.
+                    // The header Tag holds the column's SortColumnType value as a string. It is
+                    // cast straight to SortColumnType, so the Tag values must match that enum's
+                    // values.
                     SortColumnType columnType = (SortColumnType)Convert.ToInt32((sender as FrameworkElement).Tag);
 
                     _viewModel.SortType = columnType;

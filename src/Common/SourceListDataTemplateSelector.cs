@@ -51,7 +51,11 @@ namespace DrateVan.PhonTunes.Common {
         /// <summary>
         /// 错误连接
         /// </summary>
-        ErrorConnection
+        ErrorConnection,
+        /// <summary>
+        /// A native call failed.
+        /// </summary>
+        PTE_Common
     }
 
     /// <summary>

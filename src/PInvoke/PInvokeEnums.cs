@@ -5,8 +5,17 @@ namespace DrateVan.PhonTunes.PInvoke
         Computer,
         iOS,
         iPod,
+        iPad,
         Android,
         Unknown
+    }
+
+    /// <summary>
+    /// Kind of media counted by IOSDeviceCountSongOfMediaType.
+    /// </summary>
+    public enum MediaType
+    {
+        Music = 1
     }
 
     public enum LibraryType

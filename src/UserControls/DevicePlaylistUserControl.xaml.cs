@@ -209,13 +209,13 @@ namespace DrateVan.PhonTunes.UserControls
         }
         private void OnAddingMusicToPlayList(object sender, RoutedEventArgs e)
         {
-            // Tag holds the song's Id through the menu style's binding; the cast throws if Tag is
-            // not a boxed ulong.
-            ulong musicId = (ulong)(sender as MenuItem).Tag;
+            // Tag holds the chosen playlist's Id through the menu item style's binding; the cast
+            // throws if Tag is not a boxed ulong.
+            ulong playlistId = (ulong)(sender as MenuItem).Tag;
             PhonTunesLibraryViewModel phonTunesViewModel = _viewModel as PhonTunesLibraryViewModel;
             if (phonTunesViewModel != null)
             {
-                AddMusicToPlayListViewModel addMusicToPlayListViewModel = new AddMusicToPlayListViewModel(phonTunesViewModel, musicId);
+                AddMusicToPlayListViewModel addMusicToPlayListViewModel = new AddMusicToPlayListViewModel(phonTunesViewModel, playlistId);
                 MusicManagementPopupWindow musicManagementWindow = new MusicManagementPopupWindow(addMusicToPlayListViewModel);
                 musicManagementWindow.Owner = ((App)Application.Current).ApplicationMainWindow;
                 musicManagementWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -183,8 +183,8 @@ namespace DrateVan.PhonTunes.ViewModel
                 SelectedLibrary == null ? LibrariesViewModel.First().LibraryType : SelectedLibrary.LibraryType, out usedSpace);
             string totalSpaceUnit = string.Empty;
             string usedSpaceUnit = string.Empty;
-            double convertedTotalSpace = UtilityHelper.CalculateFileSizeAndUnit(usedSpace, ref totalSpaceUnit);
-            double convertedUsedSpace = UtilityHelper.CalculateFileSizeAndUnit(totalSpace, ref usedSpaceUnit);
+            double convertedTotalSpace = UtilityHelper.CalculateFileSizeAndUnit(totalSpace, ref totalSpaceUnit);
+            double convertedUsedSpace = UtilityHelper.CalculateFileSizeAndUnit(usedSpace, ref usedSpaceUnit);
             // The resource string takes four arguments: two numbers formatted with N2, each
             // followed by its unit.
             return string.Format(App.GetResourceForKey("Device_Storage_Statistic"), convertedUsedSpace.ToString("N2")

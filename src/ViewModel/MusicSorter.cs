@@ -26,7 +26,7 @@ namespace DrateVan.PhonTunes.ViewModel
                     retValue = m_x.Album.CompareTo(m_y.Album);
                     break;
                 case SortColumnType.Artist:
-                    retValue = m_x.Album.CompareTo(m_y.Album); 
+                    retValue = m_x.Artist.CompareTo(m_y.Artist);
                     break;
                 case SortColumnType.DisplayDuration:
                     retValue = m_x.DisplayDuration.CompareTo(m_y.DisplayDuration);
@@ -39,6 +39,12 @@ namespace DrateVan.PhonTunes.ViewModel
                     break;
                 case SortColumnType.Rating:
                     retValue = m_x.Rating.CompareTo(m_y.Rating);
+                    break;
+                case SortColumnType.Size:
+                    retValue = m_x.Size.CompareTo(m_y.Size);
+                    break;
+                case SortColumnType.DateLastModified:
+                    retValue = m_x.DateLastModified.CompareTo(m_y.DateLastModified);
                     break;
                 // Any column not listed sorts by Name.
                 default:

@@ -115,6 +115,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 if (e.DeviceId == _libDataModel.DeviceId && e.LibraryType == _libDataModel.LibraryType)
                 {
                     LoadingPlaylists = false;
+                    IsRefrehing = false;
 
                     foreach (PlayListDataModel item in _libDataModel.Playlists)
                     {

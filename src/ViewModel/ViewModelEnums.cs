@@ -70,7 +70,9 @@ namespace DrateVan.PhonTunes.ViewModel
         Rating = 4,
         Album = 5,
         Genre = 6,
-        Plays = 7
+        Plays = 7,
+        Size = 8,
+        DateLastModified = 9
     }
 
     public enum TaskStatus

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace DrateVan.PhonTunes.Common
+{
+    /// <summary>
+    /// Helpers shared by the view models: sizes for display, genres and file names.
+    /// </summary>
+    public static class UtilityHelper
+    {
+        private static readonly string[] SizeUnits = { "B", "KB", "MB", "GB", "TB" };
+
+        /// <summary>
+        /// Scales a byte count to the largest unit that keeps it at 1 or more, e.g. 1536 gives 1.5
+        /// and "KB".
+        /// </summary>
+        public static double CalculateFileSizeAndUnit(ulong size, ref string unit)
+        {
+            double value = size;
+            int unitIndex = 0;
+            while (value >= 1024 && unitIndex < SizeUnits.Length - 1)
+            {
+                value /= 1024;
+                unitIndex++;
+            }
+            unit = SizeUnits[unitIndex];
+            return value;
+        }
+
+        public static string CalculateFileSize(ulong size)
+        {
+            string unit = string.Empty;
+            double value = CalculateFileSizeAndUnit(size, ref unit);
+            return string.Format("{0} {1}", value.ToString("N2"), unit);
+        }
+
+        /// <summary>
+        /// The standard ID3 genres, keyed by their genre number.
+        /// </summary>
+        public static Dictionary<string, string> GetStandardGenreDictionary()
+        {
+            return TagLib.Genres.Audio.Select((name, index) => new { name, index })
+                .ToDictionary(g => g.index.ToString(), g => g.name);
+        }
+
+        /// <summary>
+        /// The genre number of a standard genre name, or an empty string for any other genre.
+        /// </summary>
+        public static string GetGenreKeyByValue(string genre)
+        {
+            byte index = TagLib.Genres.AudioToIndex(genre);
+            return index == 255 ? string.Empty : index.ToString();
+        }
+
+        /// <summary>
+        /// The text with every character a file name can't hold left out.
+        /// </summary>
+        public static string GetValidFileName(string name)
+        {
+            if (name == null)
+            {
+                return string.Empty;
+            }
+            return new string(name.Where(c => !Path.GetInvalidFileNameChars().Contains(c)).ToArray());
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DrateVan.PhonTunes
+{
+    /// <summary>
+    /// Result codes of the native media calls.
+    /// </summary>
+    public enum MediaTransferStatus : uint
+    {
+        Succeeded = 0
+    }
+}
