@@ -5,6 +5,8 @@ namespace DrateVan.PhonTunes
     /// </summary>
     public enum MediaTransferStatus : uint
     {
-        Succeeded = 0
+        Succeeded = 0,
+        NotFound = 2,
+        Cancelled = 6
     }
 }

@@ -151,6 +151,11 @@ namespace DrateVan.PhonTunes
             }).ToList();
         }
 
+        public IntPtr GetLibraryPtr(string deviceId, LibraryType libType)
+        {
+            return _devices.GetLibraryPtr(deviceId, libType);
+        }
+
         public IntPtr GetDevicePtrById(string deviceId)
         {
             PhonTunesDeviceInfo device = _devices.GetDeviceInfo(deviceId);

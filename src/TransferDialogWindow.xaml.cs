@@ -125,6 +125,16 @@ namespace DrateVan.PhonTunes
             total = (uint)_viewModel._transferSongsState.CountResultTotal();
             failures = (uint)_viewModel._transferSongsState.CountFailNum();
 
+            // An export that moved every song ends on the page that leads to its folder and, for a
+            // trial copy, tells what the trial has left.
+            if (_viewModel.Orientation == TransferOrientation.ToComputer && failures == 0 && e.ResultCode == 0)
+            {
+                this.displayContent.Content = VersionFunctionController.IsPurchasedVersion
+                    ? (UserControl)new UserControls.TransferSucceedProVersionUserControl(_viewModel)
+                    : new UserControls.TransferSucceedFreeVersionUserControl { DataContext = _viewModel };
+                return;
+            }
+
             UserControls.TransferResultUserControl result = new UserControls.TransferResultUserControl(this, total, failures, e.ResultCode);
             this.displayContent.Content = result;
         }

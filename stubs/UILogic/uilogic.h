@@ -35,6 +35,8 @@ typedef uint16_t wchar16;
 #define PT_ERR_INVALID_NAME 3u
 #define PT_ERR_NAME_EXISTS 4u
 #define PT_ERR_BUFFER_TOO_SMALL 5u
+#define PT_ERR_CANCELLED 6u
+#define PT_ALREADY_THERE 0x16u    /* counted as a success by the callers */
 
 /* LibraryType, DeviceType and DataModel.DeviceModelType of the C# side. */
 enum { LIB_LOCAL_ITUNES = 1, LIB_LOCAL_FOLDER = 2, LIB_LOCAL_FAVORITE = 3, LIB_IOS_ITUNES = 4, LIB_APPLE_IPOD = 5, LIB_SIMULATED = 300 };
@@ -82,6 +84,22 @@ typedef struct {
 } LIBRARYINFO;
 
 typedef struct {
+    int32_t iHaveNew;
+    uint32_t iMajor;
+    uint32_t iMinor;
+    wchar16 wzVersion[32];
+    wchar16 wzBuild[32];
+    wchar16 wzUpdateUrl[260];
+} PHONTUNESVERINFO;
+
+typedef struct {
+    uint32_t iPos;
+    uint32_t iCopiedFiles;
+    uint32_t iTotalFiles;
+    wchar16 strFileName[260];
+} IOSIMPORTPROGRESSDETAIL;
+
+typedef struct {
     uint32_t iDeviceType;
     int32_t iModelType;
     wchar16 wzDeviceId[64];
@@ -121,6 +139,7 @@ typedef struct Library {
     Playlist *playlists;
     int playlistCount;
     struct Device *device;
+    struct Import *import;   /* the import running into it, see import.c */
 } Library;
 
 typedef struct Device {
@@ -155,8 +174,12 @@ Song *pt_find_song_anywhere(int libType, uint64_t id);
 int pt_song_from_file(const char *path, const char *libDir, Song *song);
 extern Device *pt_computer;
 
+/* import.c */
+uint32_t pt_copy_into(Library *lib, const Song *song, char *destination);
+
 /* playlists.c */
 void pt_load_playlists(Library *lib);
+uint32_t IOSDeviceAddMusicToPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count);
 void pt_load_favorites(Library *favorites);
 
 #endif
