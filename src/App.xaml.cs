@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using DrateVan.PhonTunes.DataModel;
+using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.ViewModel;
 using Microsoft.Shell;
 
@@ -141,6 +142,12 @@ namespace DrateVan.PhonTunes
             }
             new Thread(ListenForCommandLines) { IsBackground = true }.Start();
             base.OnStartup(e);
+
+            // Until the user asks not to be reminded, each start tells when iTunes is missing.
+            if (UILogicFunctionsMapping.IsNeedCheckiTunes() != 0 && UILogicFunctionsMapping.AppGetItunesState() != 0)
+            {
+                new OnItunesAlarmWindow().Show();
+            }
         }
 
         private bool? ShowMessageDialog(PhonTunesMessageDialogViewModel viewModel)

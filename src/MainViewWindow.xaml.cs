@@ -1851,7 +1851,16 @@ namespace DrateVan.PhonTunes
 
         private void OnOpeningUpdatePage(object sender, RoutedEventArgs e)
         {
-            VersionFunctionController.GetController().GetLatestVersion();
+            Window updateWindow = new Window
+            {
+                Owner = this,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                WindowStyle = WindowStyle.None,
+                ResizeMode = ResizeMode.NoResize,
+                SizeToContent = SizeToContent.WidthAndHeight
+            };
+            updateWindow.Content = new CheckUpdateUserControl(new UpdateDialogViewModel());
+            updateWindow.ShowDialog();
         }
 
         private void UrlTextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)

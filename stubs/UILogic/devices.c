@@ -250,15 +250,16 @@ static Device *new_computer(void)
     pt_join(dir, pt_root(), "Computer");
     pt_make_dir(dir);
     pt_join(itunes, dir, "iTunes");
-    pt_make_dir(itunes);
     pt_join(music, dir, "Music");
     pt_make_dir(music);
     pt_join(store, pt_root(), "Phones");
     pt_make_dir(store);
 
     Device *computer = new_device(DEV_COMPUTER, MODEL_UNKNOWN, "Computer", dir);
-    pt_join(store, dir, "iTunes.playlists");
-    pt_new_library(computer, LIB_LOCAL_ITUNES, "iTunes", itunes, store);
+    if (pt_is_dir(itunes)) {
+        pt_join(store, dir, "iTunes.playlists");
+        pt_new_library(computer, LIB_LOCAL_ITUNES, "iTunes", itunes, store);
+    }
     pt_join(store, dir, "Music.playlists");
     pt_new_library(computer, LIB_LOCAL_FOLDER, "Local Folder", music, store);
     pt_join(store, dir, "Favorites.playlists");

@@ -4,7 +4,7 @@
  * the environment variable PHONTUNES_DEVICE_ROOT (default: PhonTunesDevices in the home
  * folder), holds the devices it shows:
  *
- *   <root>/Computer/iTunes/    the computer's iTunes library
+ *   <root>/Computer/iTunes/    the computer's iTunes library (iTunes is installed when it exists)
  *   <root>/Computer/Music/     the computer's local folder library
  *   <root>/Phones/<name>/      one phone per folder ("iPad" or "iPod" in the name says which)
  *

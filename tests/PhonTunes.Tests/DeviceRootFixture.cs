@@ -18,7 +18,7 @@ namespace DrateVan.PhonTunes.Tests
         public DeviceRootFixture()
         {
             Root = Path.Combine(Path.GetTempPath(), "PhonTunesTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Root);
+            Directory.CreateDirectory(Path.Combine(Root, "Computer", "iTunes"));
             Environment.SetEnvironmentVariable("PHONTUNES_DEVICE_ROOT", Root);
             Controller = PhonTunesMusicTransferController.GetController();
             Controller.DeviceStateChanged += (s, e) => { lock (_changes) { _changes.Add(e); } };
