@@ -460,6 +460,41 @@ namespace DrateVan.PhonTunes
 
         #endregion
 
+        #region Duplicates
+
+        /// <summary>
+        /// Finds the duplicate songs of the library. They are then read by index, and kept until
+        /// EndDuplicates.
+        /// </summary>
+        public uint BeginDuplicates(string deviceId, LibraryType libType)
+        {
+            return UILogicFunctionsMapping.IOSDeviceDuplicateBegin(_devices.GetLibraryPtr(deviceId, libType));
+        }
+
+        /// <summary>
+        /// The duplicate song at the index, or null past the last one.
+        /// </summary>
+        public MEDIASONG GetDuplicateSong(string deviceId, LibraryType libType, uint index)
+        {
+            IntPtr library = _devices.GetLibraryPtr(deviceId, libType);
+            return ReadNative<MEDIASONG>(p => UILogicFunctionsMapping.IOSDeviceDuplicateGetSong(library, index, p));
+        }
+
+        /// <summary>
+        /// Deletes the songs with their files from the library and its playlists.
+        /// </summary>
+        public uint DeleteDuplicates(string deviceId, LibraryType libType, ulong[] songIds)
+        {
+            return UILogicFunctionsMapping.IOSDeviceDuplicateDelete(_devices.GetLibraryPtr(deviceId, libType), (uint)songIds.Length, songIds);
+        }
+
+        public uint EndDuplicates(string deviceId, LibraryType libType)
+        {
+            return UILogicFunctionsMapping.IOSDeviceDuplicateEnd(_devices.GetLibraryPtr(deviceId, libType));
+        }
+
+        #endregion
+
         #region Native structures
 
         /// <summary>

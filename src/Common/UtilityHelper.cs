@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows;
 
 namespace DrateVan.PhonTunes.Common
 {
@@ -64,6 +65,14 @@ namespace DrateVan.PhonTunes.Common
                 return string.Empty;
             }
             return new string(name.Where(c => !Path.GetInvalidFileNameChars().Contains(c)).ToArray());
+        }
+
+        /// <summary>
+        /// The window that hosts the element, or null when it is in none.
+        /// </summary>
+        public static Window FindParentWindow(DependencyObject element)
+        {
+            return Window.GetWindow(element);
         }
     }
 }

@@ -158,5 +158,6 @@ extern Device *pt_computer;
 /* playlists.c */
 void pt_load_playlists(Library *lib);
 void pt_load_favorites(Library *favorites);
+API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count, uint8_t deleteFile);
 
 #endif
