@@ -181,5 +181,6 @@ uint32_t pt_copy_into(Library *lib, const Song *song, char *destination);
 void pt_load_playlists(Library *lib);
 uint32_t IOSDeviceAddMusicToPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count);
 void pt_load_favorites(Library *favorites);
+API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count, uint8_t deleteFile);
 
 #endif

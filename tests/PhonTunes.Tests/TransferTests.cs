@@ -28,18 +28,18 @@ namespace DrateVan.PhonTunes.Tests
         [Fact]
         public void MusicFilesGoIntoAPhoneLibraryAndItsPlaylist()
         {
-            _devices.AddPhone("Eve iPhone", ".playlists");
-            File.WriteAllText(Path.Combine(_devices.PhonesFolder, "Eve iPhone", ".playlists"), "4\tNew\n");
-            _devices.Controller.RefreshLibrary("Eve iPhone", LibraryType.iOSiTunes);
+            _devices.AddPhone("Hal iPhone", ".playlists");
+            File.WriteAllText(Path.Combine(_devices.PhonesFolder, "Hal iPhone", ".playlists"), "4\tNew\n");
+            _devices.Controller.RefreshLibrary("Hal iPhone", LibraryType.iOSiTunes);
             List<string> files = MakeFiles("eve", "one.mp3", "two.mp3");
 
-            TransferDialogViewModel transfer = NewFileTransfer(Library("Eve iPhone", LibraryType.iOSiTunes), 4, files);
+            TransferDialogViewModel transfer = NewFileTransfer(Library("Hal iPhone", LibraryType.iOSiTunes), 4, files);
             TransferCompletedEventArgs result = Run(transfer);
 
             Assert.Equal(TransferResult.AllSucceed, result.Result);
             Assert.Equal(2, transfer.TransferredMusicCount);
-            Assert.True(File.Exists(Path.Combine(_devices.PhonesFolder, "Eve iPhone", "eve-two.mp3")));
-            Assert.Equal(2, _devices.Controller.GetLibraryPlaylistMediaSongs("Eve iPhone", LibraryType.iOSiTunes, 4, 0).Count);
+            Assert.True(File.Exists(Path.Combine(_devices.PhonesFolder, "Hal iPhone", "eve-two.mp3")));
+            Assert.Equal(2, _devices.Controller.GetLibraryPlaylistMediaSongs("Hal iPhone", LibraryType.iOSiTunes, 4, 0).Count);
         }
 
         [Fact]
