@@ -1448,6 +1448,11 @@ namespace DrateVan.PhonTunes
             MusicDataModel item = (sender as FrameworkElement).DataContext as MusicDataModel;
             if (item != null)
             {
+                PInvoke.MEDIASONG song = item.GetMediaSongFromDataModel();
+                if (song != null)
+                {
+                    player.AddSong((uint)item.Owner.LibraryType, song);
+                }
                 player.PlaySong((uint)item.Owner.LibraryType, item.Id);
             }
         }

@@ -65,6 +65,14 @@ namespace DrateVan.PhonTunes.player
             }
         }
 
+        private void VolumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (_selectImp != null)
+            {
+                _selectImp.WndAdjustVolume(e.NewValue);
+            }
+        }
+
     }
 
 }
