@@ -128,7 +128,8 @@ int pt_song_from_file(const char *path, const char *libDir, Song *song)
     return 1;
 }
 
-static void scan_dir(Library *lib, const char *dir, int *capacity)
+/* Adds the songs in dir and below; their album and artist come from the folders below root. */
+void pt_scan_folder(Library *lib, const char *root, const char *dir, int *capacity)
 {
     DIR *d = opendir(dir);
     struct dirent *entry;
@@ -142,13 +143,13 @@ static void scan_dir(Library *lib, const char *dir, int *capacity)
         }
         pt_join(path, dir, entry->d_name);
         if (pt_is_dir(path)) {
-            scan_dir(lib, path, capacity);
+            pt_scan_folder(lib, root, path, capacity);
         } else if (is_audio(entry->d_name)) {
             if (lib->songCount == *capacity) {
                 *capacity = *capacity ? *capacity * 2 : 16;
                 lib->songs = realloc(lib->songs, *capacity * sizeof *lib->songs);
             }
-            if (pt_song_from_file(path, lib->dir, &lib->songs[lib->songCount])) {
+            if (pt_song_from_file(path, root, &lib->songs[lib->songCount])) {
                 lib->songCount++;
             }
         }
@@ -172,7 +173,11 @@ void pt_scan_library(Library *lib)
         pt_load_favorites(lib);
         return;
     }
-    scan_dir(lib, lib->dir, &capacity);
+    if (lib->type == LIB_LOCAL_FOLDER) {
+        pt_scan_local_folders(lib, &capacity);
+    } else {
+        pt_scan_folder(lib, lib->dir, lib->dir, &capacity);
+    }
     qsort(lib->songs, lib->songCount, sizeof *lib->songs, compare_songs);
 }
 

@@ -5,7 +5,8 @@
  * folder), holds the devices it shows:
  *
  *   <root>/Computer/iTunes/    the computer's iTunes library (iTunes is installed when it exists)
- *   <root>/Computer/Music/     the computer's local folder library
+ *   <root>/Computer/Music/     the computer's own music folder, the first of the folders
+ *                              whose songs form its local folder library (see locallib.c)
  *   <root>/Phones/<name>/      one phone per folder ("iPad" or "iPod" in the name says which)
  *
  * Songs are the audio files in a library's folder and below; a song's name is its file name,
@@ -172,7 +173,11 @@ void pt_scan_library(Library *lib);
 Song *pt_find_song(Library *lib, uint64_t id);
 Song *pt_find_song_anywhere(int libType, uint64_t id);
 int pt_song_from_file(const char *path, const char *libDir, Song *song);
+void pt_scan_folder(Library *lib, const char *root, const char *dir, int *capacity);
 extern Device *pt_computer;
+
+/* locallib.c */
+void pt_scan_local_folders(Library *lib, int *capacity);
 
 /* import.c */
 uint32_t pt_copy_into(Library *lib, const Song *song, char *destination);
