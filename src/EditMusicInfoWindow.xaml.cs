@@ -159,6 +159,8 @@ namespace DrateVan.PhonTunes
                 if (e.AddedItems.Count > 0)
                 {
                     _viewModel.PropertyInfo.Genre = e.AddedItems[0] as string;
+                    // Genre raises no change notice, so the text box is told to read it again.
+                    genreText.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
                 }
             }
         }

@@ -9,6 +9,7 @@ using DrateVan.PhonTunes.Common;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
 using DrateVan.PhonTunes.player;
+using DrateVan.PhonTunes.ViewModel;
 
 namespace DrateVan.PhonTunes
 {
@@ -264,7 +265,59 @@ namespace DrateVan.PhonTunes
         /// </summary>
         public BitmapImage GetMusicCoverThumb(string deviceId, LibraryType libType, string file, double width, double height)
         {
-            IntPtr library = _devices.GetLibraryPtr(deviceId, libType);
+            return GetCoverThumb(_devices.GetLibraryPtr(deviceId, libType), file, width, height);
+        }
+
+        /// <summary>
+        /// The cover of a song of the device's first library.
+        /// </summary>
+        public BitmapImage GetMusicCoverThumb(string deviceId, string file, double width, double height)
+        {
+            return GetCoverThumb(GetDevicePtrById(deviceId), file, width, height);
+        }
+
+        /// <summary>
+        /// The cover of a song file on this computer, read with no device.
+        /// </summary>
+        public static BitmapImage GetMusicThumbOfLocFile(string file, double width, double height)
+        {
+            return GetCoverThumb(IntPtr.Zero, file, width, height);
+        }
+
+        /// <summary>
+        /// Writes the name, artist, album, genre and rating of the song, and adds the cover data
+        /// or deletes the cover as the process says (handed on as its number: Delete 0, Add 1,
+        /// Unchanged 2). 0 for success.
+        /// </summary>
+        public uint UpdateMusicProperties(string deviceId, LibraryType libType, ulong playlistId, ulong musicId, PropertyInfo properties,
+            CoverImageProcess coverProcess, byte[] coverData)
+        {
+            MEDIASONG song = new MEDIASONG
+            {
+                dbID = musicId,
+                iMediaType = (uint)MediaType.Music,
+                iRating = (uint)properties.Rating,
+                strName = properties.Name,
+                strSinger = properties.Artist,
+                strAlbum = properties.Album,
+                strStyle = properties.Genre,
+                strFile = properties.File
+            };
+            IntPtr buffer = Marshal.AllocHGlobal(Marshal.SizeOf(song));
+            try
+            {
+                Marshal.StructureToPtr(song, buffer, false);
+                return UILogicFunctionsMapping.IOSDeviceModifySong(_devices.GetLibraryPtr(deviceId, libType), playlistId, buffer,
+                    (uint)coverProcess, coverData, coverData == null ? 0u : (uint)coverData.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+        }
+
+        private static BitmapImage GetCoverThumb(IntPtr library, string file, double width, double height)
+        {
             uint length = 0;
             UILogicFunctionsMapping.IOSDeviceGetSongPic(library, file, 0, null, ref length);
             if (length == 0)

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Media.Imaging;
 
 namespace DrateVan.PhonTunes.Common
 {
     /// <summary>
-    /// Helpers shared by the view models: sizes for display, genres and file names.
+    /// Helpers shared by the view models: sizes for display, genres, images and file names.
     /// </summary>
     public static class UtilityHelper
     {
@@ -52,6 +53,21 @@ namespace DrateVan.PhonTunes.Common
         {
             byte index = TagLib.Genres.AudioToIndex(genre);
             return index == 255 ? string.Empty : index.ToString();
+        }
+
+        /// <summary>
+        /// The image encoded as PNG for the extension ".png", and as JPEG for any other.
+        /// </summary>
+        public static byte[] GetImageData(BitmapImage image, string extension)
+        {
+            BitmapEncoder encoder = string.Equals(extension, ".png", StringComparison.OrdinalIgnoreCase)
+                ? (BitmapEncoder)new PngBitmapEncoder() : new JpegBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(image));
+            using (MemoryStream stream = new MemoryStream())
+            {
+                encoder.Save(stream);
+                return stream.ToArray();
+            }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace DrateVan.PhonTunes.ViewModel
     /// Editable view of one song's tags, rating and cover. PropertyInfo holds the edited copy; the
     /// original model changes only after a successful Save.
     /// </summary>
-    public class MusicInfoViewModel : BindableBase
+    public partial class MusicInfoViewModel : INotifyPropertyChanged
     {
         #region  Member
         private const string MUSIC_NAME_KEY = "Music_Info_Name";
@@ -30,6 +30,8 @@ namespace DrateVan.PhonTunes.ViewModel
         private bool _isRatingAllowed;
 
         public List<string> _genreList;
+
+        public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
         #region Property
@@ -89,12 +91,13 @@ namespace DrateVan.PhonTunes.ViewModel
         private void EndGettingThumbnailCoverImageSource(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // Also covers a failed worker, where e.Result is not read; the current cover stays.
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 var bitmapImage = e.Result as BitmapImage;
                 if (bitmapImage != null)
                 {
                     this.CoverThumbnailImage = bitmapImage;
+                    this.CoverUri = bitmapImage;
                 }
             }
         }
@@ -286,6 +289,25 @@ namespace DrateVan.PhonTunes.ViewModel
         #endregion
 
         #region Method
+
+        /// <summary>
+        /// Raises PropertyChanged only when object.Equals reports a change, as BindableBase does;
+        /// the class derives from DependencyObject for the dependency properties of the info
+        /// window.
+        /// </summary>
+        private bool SetProperty<T>(ref T storage, T value, string propertyName)
+        {
+            if (object.Equals(storage, value))
+            {
+                return false;
+            }
+            storage = value;
+            if (this.PropertyChanged != null)
+            {
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+            return true;
+        }
 
         /// <summary>
         /// Save the updated property info synchronously

@@ -11,7 +11,7 @@ namespace DrateVan.PhonTunes.ViewModel
     /// Read-only detail model for the music info window. Values are dependency properties so the
     /// window's bindings see later changes, such as the cover set after load.
     /// </summary>
-    public class MusicInfoViewModel : DependencyObject
+    public partial class MusicInfoViewModel : DependencyObject
     {
         /// <summary>
         /// The registered name must match the CLR property name exactly, including its spelling, or
@@ -114,6 +114,7 @@ namespace DrateVan.PhonTunes.ViewModel
         /// picked up.
         /// </summary>
         public MusicInfoViewModel(MusicDataModel music)
+            : this(music.Owner.LibraryData.DeviceId, music.Owner.LibraryType, 0, music)
         {
             _music = music;
             InitProperty();
@@ -123,27 +124,16 @@ namespace DrateVan.PhonTunes.ViewModel
         {
             // The display name takes the extension of the file path. Example: name "Song" with
             // path "x.mp3" gives "Song.mp3".
-            FileNameProperty = _music.Name + Path.GetExtension(_music.MusicFilePath);
-            // This takes the extension of the name, not of the file path. If the name has no dot,
-            // the format shown is empty.
-            FileFormatProperty = Path.GetExtension(_music.Name);
+            FileNameProperty = _music.Name + Path.GetExtension(_music.File);
+            FileFormatProperty = Path.GetExtension(_music.File);
 
             // The quoted pattern gives day first with slashes. Under a custom format "/" is
             // replaced by the current culture's date separator.
-            TagModifiedProperty = _music.ModifiedDate.ToString(@"dd/MM/yyyy");
+            TagModifiedProperty = _music.DateLastModified.ToString(@"dd/MM/yyyy");
 
             // A null bit rate becomes an empty string, so the bound text block shows nothing.
             BitRate = _music.BitRate == null ? string.Empty : _music.BitRate;
-            FileSizeProperty = _music.Size + " KB";
-        }
-
-        /// <summary>
-        /// This is called from the window's Loaded handler, so the cover is read only once the
-        /// window is shown.
-        /// </summary>
-        public void BeginGetCoverThumbnail()
-        {
-            CoverUri = _music.CoverThumbnail;
+            FileSizeProperty = _music.Size / 1024 + " KB";
         }
     }
 }

@@ -125,6 +125,7 @@ int pt_song_from_file(const char *path, const char *libDir, Song *song)
     parent_name(path, libDir, 1, text);
     pt_to_utf16(text, song->info.strSinger, 100);
     pt_to_utf16(path, song->info.strFile, 260);
+    pt_apply_tags(song);
     return 1;
 }
 
@@ -481,8 +482,8 @@ API int64_t IOSGetLibraryAvalibleSpace(void *handle, uint64_t playlistId)
 }
 
 /*
- * The picture of the song file: with no buffer, or one too small, only its length is given
- * back.
+ * The picture of the song file, its own one (tags.c) before its folder's: with no buffer, or one
+ * too small, only its length is given back.
  */
 API uint32_t IOSDeviceGetSongPic(void *handle, const wchar16 *fileName, int32_t index, uint8_t *buffer, uint32_t *length)
 {
@@ -491,7 +492,8 @@ API uint32_t IOSDeviceGetSongPic(void *handle, const wchar16 *fileName, int32_t 
     (void)handle;
     (void)index;
     pt_to_utf8(fileName, file, sizeof file);
-    if (!find_picture(file, picture) || stat(picture, &st) != 0) {
+    int own = pt_own_picture(file, picture);
+    if (own < 0 || (!own && !find_picture(file, picture)) || stat(picture, &st) != 0) {
         *length = 0;
         return PT_ERR_NOT_FOUND;
     }

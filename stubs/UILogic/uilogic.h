@@ -10,7 +10,8 @@
  *
  * Songs are the audio files in a library's folder and below; a song's name is its file name,
  * its album the folder it is in and its artist the folder above that. Playlists and favourites
- * are kept by this stand-in in text files beside the songs. Deleting a song deletes its file.
+ * are kept by this stand-in in text files beside the songs, and so are the name, artist, album,
+ * genre, rating and cover set on a song. Deleting a song deletes its file.
  * Phones that appear or go away in <root>/Phones are reported as they come and go.
  *
  * The structures mirror the ones src/PInvoke declares, field for field (Pack = 1, UTF-16).
@@ -158,5 +159,9 @@ extern Device *pt_computer;
 /* playlists.c */
 void pt_load_playlists(Library *lib);
 void pt_load_favorites(Library *favorites);
+
+/* tags.c */
+void pt_apply_tags(Song *song);
+int pt_own_picture(const char *songPath, char *picture);
 
 #endif
