@@ -1,10 +1,13 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
+using DrateVan.PhonTunes.ViewModel;
 
 namespace DrateVan.PhonTunes.player
 {
@@ -245,8 +248,24 @@ namespace DrateVan.PhonTunes.player
             }
         }
 
+        /// <summary>
+        /// Shows the information of the song, found among the songs the main window has loaded.
+        /// </summary>
         public void WndShowSongProperty(uint iLibID, ulong iSongID)
         {
+            App app = Application.Current as App;
+            MusicDataModel music = new[] { app.MainViewModel.DeviceViewModel }.Concat(app.MainViewModel.MobileDevices)
+                .Where(d => d != null)
+                .SelectMany(d => d.LibrariesViewModel)
+                .Where(l => (uint)l.LibraryType == iLibID)
+                .SelectMany(l => l.SongsViewModel)
+                .FirstOrDefault(m => m.Id == iSongID);
+            if (music != null)
+            {
+                MusicInfoWindow window = new MusicInfoWindow(new MusicInfoViewModel(music));
+                window.Owner = app.ApplicationMainWindow;
+                window.ShowDialog();
+            }
         }
 
         #endregion IPlayerStyleSelectImp

@@ -452,6 +452,7 @@ API uint32_t LocalFavoriteDelete(uint32_t libType, const uint64_t *ids, uint32_t
     }
     if (out) {
         fclose(out);
+        remove(file);
         rename(temp, file);
         pt_scan_library(favorites_library());
     }
