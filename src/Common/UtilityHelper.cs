@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 namespace DrateVan.PhonTunes.Common
@@ -36,6 +37,16 @@ namespace DrateVan.PhonTunes.Common
             string unit = string.Empty;
             double value = CalculateFileSizeAndUnit(size, ref unit);
             return string.Format("{0} {1}", value.ToString("N2"), unit);
+        }
+
+        /// <summary>
+        /// Gives the grid's last column the width the other columns leave (never below zero).
+        /// </summary>
+        public static void ExtendGridViewLastColumn(ListView listView)
+        {
+            GridView gridView = listView.View as GridView;
+            double width = (double)new LastColumnWidthConverter().Convert(listView, typeof(double), null, null);
+            gridView.Columns[gridView.Columns.Count - 1].Width = Math.Max(width, 0);
         }
 
         /// <summary>

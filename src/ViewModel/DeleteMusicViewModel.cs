@@ -185,7 +185,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			// The playlist itself is removed only if every batch succeeded.
 			if (_isDeletingList && !executeHasError)
 			{
-				e.Result = (this._selectedPlaylist.Delete() == 0);
+				executeHasError = this._selectedPlaylist.Delete() != 0;
 			}
 			// This runs after an error break too, so device or library data reflect the batches
 			// that went through. A cancel returns before reaching it.
