@@ -194,7 +194,8 @@ API uint32_t LocalLibDeletePath(uint64_t id)
     return result;
 }
 
-API uint32_t LocalLibRenamePath(uint64_t id, const wchar16 *name)
+/* Changes the name, or the path, of the folder; it keeps its id. */
+static uint32_t change_folder(uint64_t id, const wchar16 *name, const wchar16 *path)
 {
     int count;
     uint32_t result = PT_ERR_NOT_FOUND;
@@ -202,7 +203,12 @@ API uint32_t LocalLibRenamePath(uint64_t id, const wchar16 *name)
     Folder *folders = load_folders(&count);
     Folder *folder = find_folder(folders, count, id);
     if (folder) {
-        pt_to_utf8(name, folder->name, sizeof folder->name);
+        if (name) {
+            pt_to_utf8(name, folder->name, sizeof folder->name);
+        }
+        if (path) {
+            pt_to_utf8(path, folder->path, sizeof folder->path);
+        }
         result = save_folders(folders, count);
     }
     free(folders);
@@ -210,19 +216,12 @@ API uint32_t LocalLibRenamePath(uint64_t id, const wchar16 *name)
     return result;
 }
 
-/* The folder keeps its id when its path changes. */
+API uint32_t LocalLibRenamePath(uint64_t id, const wchar16 *name)
+{
+    return change_folder(id, name, NULL);
+}
+
 API uint32_t LocalLibModifyPath(uint64_t id, const wchar16 *path)
 {
-    int count;
-    uint32_t result = PT_ERR_NOT_FOUND;
-    pt_lock();
-    Folder *folders = load_folders(&count);
-    Folder *folder = find_folder(folders, count, id);
-    if (folder) {
-        pt_to_utf8(path, folder->path, sizeof folder->path);
-        result = save_folders(folders, count);
-    }
-    free(folders);
-    pt_unlock();
-    return result;
+    return change_folder(id, NULL, path);
 }

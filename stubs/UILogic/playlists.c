@@ -389,6 +389,21 @@ void pt_load_favorites(Library *favorites)
     }
 }
 
+/*
+ * Reads the favourites library again and tells the registered callback of each song; called
+ * with the lock held, which it releases before the callback runs.
+ */
+static void favorites_changed(uint32_t libType, const uint64_t *ids, uint32_t count, int added)
+{
+    pt_scan_library(favorites_library());
+    FavoriteChanged callback = favoriteChanged;
+    void *context = favoriteChangedContext;
+    pt_unlock();
+    for (uint32_t i = 0; callback && i < count; i++) {
+        callback(context, libType, ids[i], added);
+    }
+}
+
 /* 0 when the song is a favourite. */
 API uint32_t LocalLibIsFavoriteSong(uint32_t libType, uint64_t songId)
 {
@@ -417,14 +432,8 @@ API uint32_t LocalFavoriteAdd(uint32_t libType, const uint64_t *ids, uint32_t co
     }
     if (f) {
         fclose(f);
-        pt_scan_library(favorites_library());
     }
-    FavoriteChanged callback = favoriteChanged;
-    void *context = favoriteChangedContext;
-    pt_unlock();
-    for (uint32_t i = 0; callback && i < count; i++) {
-        callback(context, libType, ids[i], 1);
-    }
+    favorites_changed(libType, ids, count, 1);
     return f ? result : PT_ERR_FAIL;
 }
 
@@ -454,14 +463,8 @@ API uint32_t LocalFavoriteDelete(uint32_t libType, const uint64_t *ids, uint32_t
         fclose(out);
         remove(file);
         rename(temp, file);
-        pt_scan_library(favorites_library());
     }
-    FavoriteChanged callback = favoriteChanged;
-    void *context = favoriteChangedContext;
-    pt_unlock();
-    for (uint32_t i = 0; callback && i < count; i++) {
-        callback(context, libType, ids[i], 0);
-    }
+    favorites_changed(libType, ids, count, 0);
     return out ? PT_OK : PT_ERR_FAIL;
 }
 
