@@ -39,6 +39,7 @@ namespace DrateVan.PhonTunes
         private DownloadTasksManagementUserControl _downloadTasksUserControl = null;
         private WebBrowserMonitor _monitor = null;
         private WebBrowserOverlayWF wbo;
+        private SelectSonglistGroupTypeWindow _groupTypeWindow = null;
         #endregion Member variables
 
         #region Data Binding
@@ -86,6 +87,7 @@ namespace DrateVan.PhonTunes
             {
                 LocalLibPathMgrWnd wnd = new LocalLibPathMgrWnd();
                 wnd.ShowDialog();
+                RefreshLocalFolderLibrary();
             });
 
             musicGridView.SizeChanged += (s, e) =>
@@ -1532,8 +1534,17 @@ namespace DrateVan.PhonTunes
         {
         }
 
+        /// <summary>
+        /// Opens the group-type popup under the button, showing the current grouping.
+        /// </summary>
         private void ViewFilterToggleButton_Click(object sender, RoutedEventArgs e)
         {
+            if (_groupTypeWindow == null)
+            {
+                _groupTypeWindow = new SelectSonglistGroupTypeWindow(_viewModel);
+            }
+            FrameworkElement button = sender as FrameworkElement;
+            _groupTypeWindow.ShowType(button.PointToScreen(new Point(0, button.ActualHeight)), GetSongListGroupType());
         }
 
         private void FilterListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -1615,6 +1626,20 @@ namespace DrateVan.PhonTunes
             LocalLibPathMgrWnd wnd = new LocalLibPathMgrWnd();
             wnd.Owner = this;
             wnd.ShowDialog();
+            RefreshLocalFolderLibrary();
+        }
+
+        /// <summary>
+        /// The local folder library is made of the synced folders, so it is read again after
+        /// they change.
+        /// </summary>
+        private void RefreshLocalFolderLibrary()
+        {
+            var library = _viewModel.DeviceViewModel.LibrariesViewModel.FirstOrDefault(l => l.LibraryType == PInvoke.LibraryType.LocalFolder);
+            if (library != null)
+            {
+                library.RefreshLibrary();
+            }
         }
 
         private void OnWritingReview(object sender, RoutedEventArgs e)
