@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using DrateVan.PhonTunes.DataModel;
+using DrateVan.PhonTunes.Properties;
 using DrateVan.PhonTunes.ViewModel;
 using Microsoft.Shell;
 
@@ -38,6 +39,24 @@ namespace DrateVan.PhonTunes
         public static string GetResourceForKey(string key)
         {
             return Current.TryFindResource(key) as string;
+        }
+
+        /// <summary>
+        /// The music downloads of this run, created at start with the tasks left unfinished last
+        /// time.
+        /// </summary>
+        public static MusicDownloadQueue DownloadQueue { get; private set; }
+
+        /// <summary>
+        /// The folder downloaded music goes to, ending in a separator so a file name can follow.
+        /// </summary>
+        public static string DownloadFilePath
+        {
+            get
+            {
+                string path = DownloadInfoCache.GetCache().DownloadFilePath;
+                return path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
+            }
         }
 
         public Window ApplicationMainWindow { get; set; }
@@ -140,6 +159,11 @@ namespace DrateVan.PhonTunes
                 return;
             }
             new Thread(ListenForCommandLines) { IsBackground = true }.Start();
+            // The online music view opens the page the user setting names.
+            Resources["Music_Home_Page"] = Settings.Default.MusicHomePage;
+            DownloadQueue = new MusicDownloadQueue();
+            DownloadQueue.LoadUndownloadedTasks(DownloadInfoCache.GetCache().GetUndownloadedTasks());
+            MusicDownloadQueue.CleanupTempFiles();
             base.OnStartup(e);
         }
 

@@ -1819,6 +1819,11 @@ namespace DrateVan.PhonTunes
         {
             _monitor.Refresh();
         }
+
+        private void OnStopNavigating(object sender, RoutedEventArgs e)
+        {
+            _monitor.StopNavigating();
+        }
         #endregion Navigate between Webpages.
 
         private void UrlButton_Click(object sender, RoutedEventArgs e)

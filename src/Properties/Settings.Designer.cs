@@ -13,5 +13,17 @@ namespace DrateVan.PhonTunes.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("about:blank")]
+        public string MusicHomePage {
+            get {
+                return ((string)(this["MusicHomePage"]));
+            }
+            set {
+                this["MusicHomePage"] = value;
+            }
+        }
     }
 }

@@ -17,7 +17,6 @@ namespace DrateVan.PhonTunes.UserControls
 	using System.Windows.Input;
 	using System.Windows.Media.Animation;
 	using MessageBoxButton = DrateVan.PhonTunes.ViewModel.MessageDialogButtonType;
-	using MessageBoxResult = DrateVan.PhonTunes.ViewModel.MessageDialogResult;
 	using System.Windows.Controls.Primitives;
 	using Microsoft.Win32;
 

@@ -225,6 +225,7 @@ namespace DrateVan.PhonTunes.ViewModel
                                 musicToDownload.DownloadFinished += new EventHandler(musicToDownload_DownloadFinished);
                                 musicToDownload.DownloadResuming += new EventHandler(musicToDownload_DownloadResuming);
                                 musicToDownload.DownloadSuspended += new EventHandler(musicToDownload_DownloadSuspended);
+                                musicToDownload.DownloadFilePath = GetUniqueName(UtilityHelper.GetValidFileName(musicToDownload.Name));
                                 musicToDownload.StartDownloading();
                                 DownloadHint = string.Format("Starting new download, file name {0}", musicToDownload.Name);
                             }

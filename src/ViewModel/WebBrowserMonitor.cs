@@ -137,7 +137,7 @@ namespace DrateVan.PhonTunes.ViewModel
             }
             else
             {
-                model.Url = model.OriginalSite + fileUrl;
+                model.Url = new Uri(_webBrowser.Url, fileUrl).AbsoluteUri;
             }
             if (model.TaskStatus == TaskStatus.Downloaded)
             {
@@ -432,7 +432,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 }
                 else
                 {
-                    model.Url = model.OriginalSite + url;
+                    model.Url = new Uri(_webBrowser.Url, url).AbsoluteUri;
                 }
                 if (model.TaskStatus == TaskStatus.Downloaded)
                 {
