@@ -471,23 +471,10 @@ namespace DrateVan.PhonTunes
 
         private PlayListDataModel AddPlayList(IntPtr library, string deviceId, LibraryType libType, string playlistName, out uint errorCode)
         {
-            MEDIAPLAYLIST playlist = new MEDIAPLAYLIST();
-            IntPtr buffer = Marshal.AllocHGlobal(Marshal.SizeOf(playlist));
-            try
-            {
-                Marshal.StructureToPtr(playlist, buffer, false);
-                errorCode = UILogicFunctionsMapping.IOSDeviceAddPlayList(library, playlistName, buffer);
-                if (errorCode != 0)
-                {
-                    return null;
-                }
-                Marshal.PtrToStructure(buffer, playlist);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
-            return CreatePlayListDataModel(playlist, deviceId, libType, 0);
+            uint result = 0;
+            MEDIAPLAYLIST playlist = ReadNative<MEDIAPLAYLIST>(p => result = UILogicFunctionsMapping.IOSDeviceAddPlayList(library, playlistName, p));
+            errorCode = result;
+            return playlist == null ? null : CreatePlayListDataModel(playlist, deviceId, libType, 0);
         }
 
         private static uint RemoveMusic(IntPtr library, ulong playlistId, IEnumerable<MusicDataModel> songs, bool deleteFile)

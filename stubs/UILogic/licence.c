@@ -34,13 +34,6 @@ typedef struct {
 
 static int runCounted;
 
-static void trial_file(char *path)
-{
-    char dir[PATH_LEN];
-    pt_join(dir, pt_root(), "Computer");
-    pt_join(path, dir, "Trial.txt");
-}
-
 static void today(char *day)
 {
     time_t now = time(NULL);
@@ -52,7 +45,7 @@ static void load_trial(Trial *trial)
 {
     char path[PATH_LEN], day[16];
     memset(trial, 0, sizeof *trial);
-    trial_file(path);
+    pt_computer_file("Trial.txt", path);
     FILE *f = fopen(path, "r");
     if (f) {
         if (fscanf(f, "%15s %u", trial->day, &trial->runs) == 2) {
@@ -75,7 +68,7 @@ static void load_trial(Trial *trial)
 static void save_trial(const Trial *trial)
 {
     char path[PATH_LEN];
-    trial_file(path);
+    pt_computer_file("Trial.txt", path);
     FILE *f = fopen(path, "w");
     if (f) {
         fprintf(f, "%s %u\n", trial->day, trial->runs);

@@ -34,20 +34,13 @@ typedef struct {
     char path[PATH_LEN];
 } Folder;
 
-static void folders_file(char *path)
-{
-    char dir[PATH_LEN];
-    pt_join(dir, pt_root(), "Computer");
-    pt_join(path, dir, "Folders.txt");
-}
-
 /* The folders of the list; the caller frees them. */
 static Folder *load_folders(int *count)
 {
     char file[PATH_LEN], line[PATH_LEN + NAME_LEN + 64];
     Folder *folders = NULL;
     *count = 0;
-    folders_file(file);
+    pt_computer_file("Folders.txt", file);
     FILE *f = fopen(file, "r");
     if (!f) {
         folders = calloc(1, sizeof *folders);
@@ -83,7 +76,7 @@ static Folder *load_folders(int *count)
 static uint32_t save_folders(const Folder *folders, int count)
 {
     char file[PATH_LEN];
-    folders_file(file);
+    pt_computer_file("Folders.txt", file);
     FILE *f = fopen(file, "w");
     if (!f) {
         return PT_ERR_FAIL;

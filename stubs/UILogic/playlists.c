@@ -331,13 +331,6 @@ API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const u
 
 /* -- Favourites -- */
 
-static void favorites_file(char *path)
-{
-    char dir[PATH_LEN];
-    pt_join(dir, pt_root(), "Computer");
-    pt_join(path, dir, "Favorites.txt");
-}
-
 static Library *favorites_library(void)
 {
     for (int i = 0; pt_computer && i < pt_computer->libCount; i++) {
@@ -373,7 +366,7 @@ void pt_load_favorites(Library *favorites)
     uint32_t libType;
     uint64_t id;
     int capacity = 0;
-    favorites_file(file);
+    pt_computer_file("Favorites.txt", file);
     FILE *f = fopen(file, "r");
     while (f && next_favorite(f, line, sizeof line, &libType, &id, &path)) {
         if (favorites->songCount == capacity) {
@@ -420,7 +413,7 @@ API uint32_t LocalFavoriteAdd(uint32_t libType, const uint64_t *ids, uint32_t co
     char file[PATH_LEN];
     uint32_t result = PT_OK;
     pt_lock();
-    favorites_file(file);
+    pt_computer_file("Favorites.txt", file);
     FILE *f = fopen(file, "a");
     for (uint32_t i = 0; f && i < count; i++) {
         Song *song = pt_find_song_anywhere((int)libType, ids[i]);
@@ -443,7 +436,7 @@ API uint32_t LocalFavoriteDelete(uint32_t libType, const uint64_t *ids, uint32_t
     uint32_t type;
     uint64_t id;
     pt_lock();
-    favorites_file(file);
+    pt_computer_file("Favorites.txt", file);
     snprintf(temp, sizeof temp, "%s.new", file);
     FILE *in = fopen(file, "r");
     FILE *out = fopen(temp, "w");
@@ -476,7 +469,7 @@ API uint32_t LocalLibGetFarvoriteSongInfo(uint32_t libType, uint64_t songId, uin
     uint64_t id;
     (void)libType;
     pt_lock();
-    favorites_file(file);
+    pt_computer_file("Favorites.txt", file);
     FILE *f = fopen(file, "r");
     while (f && result != PT_OK && next_favorite(f, line, sizeof line, &type, &id, &path)) {
         if (id == songId) {

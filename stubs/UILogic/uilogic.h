@@ -166,6 +166,7 @@ void pt_join(char *out, const char *dir, const char *name);
 int pt_is_dir(const char *path);
 int pt_make_dir(const char *path);
 const char *pt_root(void);
+void pt_computer_file(const char *name, char *path);
 
 /* devices.c */
 Library *pt_library(void *handle);

@@ -57,18 +57,11 @@ API uint32_t LinkGetUrl(const wchar16 *wideName, wchar16 *url, int32_t length)
     return text[0] ? PT_OK : PT_ERR_NOT_FOUND;
 }
 
-static void itunes_path(const char *name, char *path)
-{
-    char dir[PATH_LEN];
-    pt_join(dir, pt_root(), "Computer");
-    pt_join(path, dir, name);
-}
-
 /* 0 when iTunes is installed. */
 API uint32_t AppGetItunesState(void)
 {
     char path[PATH_LEN];
-    itunes_path("iTunes", path);
+    pt_computer_file("iTunes", path);
     return pt_is_dir(path) ? PT_OK : PT_ERR_NOT_FOUND;
 }
 
@@ -76,7 +69,7 @@ API uint32_t AppGetItunesState(void)
 API uint32_t IsNeedCheckiTunes(void)
 {
     char path[PATH_LEN];
-    itunes_path("NoiTunesCheck", path);
+    pt_computer_file("NoiTunesCheck", path);
     FILE *f = fopen(path, "r");
     if (f) {
         fclose(f);
@@ -87,7 +80,7 @@ API uint32_t IsNeedCheckiTunes(void)
 API uint32_t SetNoiTunesCheck(void)
 {
     char path[PATH_LEN];
-    itunes_path("NoiTunesCheck", path);
+    pt_computer_file("NoiTunesCheck", path);
     FILE *f = fopen(path, "w");
     if (f) {
         fclose(f);

@@ -129,3 +129,11 @@ const char *pt_root(void)
     }
     return root;
 }
+
+/* The path of a file kept in the computer's folder of the device root. */
+void pt_computer_file(const char *name, char *path)
+{
+    char dir[PATH_LEN];
+    pt_join(dir, pt_root(), "Computer");
+    pt_join(path, dir, name);
+}
