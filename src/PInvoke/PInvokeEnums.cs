@@ -5,9 +5,9 @@ namespace DrateVan.PhonTunes.PInvoke
         Computer,
         iOS,
         iPod,
-        iPad,
         Android,
-        Unknown
+        Unknown,
+        iPad
     }
 
     /// <summary>

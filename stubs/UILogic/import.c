@@ -3,8 +3,9 @@
  * made of a folder (exports).
  *
  * A song imported is a file copied into the library's folder, under <artist>/<album>/ when the
- * song has them. A file of the same name and size already there counts as imported
- * (PT_ALREADY_THERE); another file of that name gets a number after its name. The progress
+ * song has them; one imported into the favourites is copied into the first folder of the local
+ * folder library and marked favourite. A file of the same name and size already there counts
+ * as imported (PT_ALREADY_THERE); another file of that name gets a number after its name. The progress
  * callback is asked before each copy; a nonzero answer cancels the songs not copied yet.
  */
 #define _GNU_SOURCE
@@ -45,10 +46,11 @@ static void make_dirs(const char *dir)
 
 static void add_folder(char *dir, const wchar16 *name)
 {
-    char text[NAME_LEN];
+    char text[NAME_LEN], parent[PATH_LEN];
     pt_to_utf8(name, text, sizeof text);
     if (text[0] && strcmp(text, ".") != 0 && strcmp(text, "..") != 0 && !strchr(text, '/')) {
-        pt_join(dir, dir, text);
+        snprintf(parent, sizeof parent, "%s", dir);
+        pt_join(dir, parent, text);
     }
 }
 
@@ -60,7 +62,11 @@ uint32_t pt_copy_into(Library *lib, const Song *song, char *destination)
     if (stat(song->path, &source) != 0) {
         return PT_ERR_NOT_FOUND;
     }
-    snprintf(dir, sizeof dir, "%s", lib->dir);
+    if (lib->type == LIB_LOCAL_FAVORITE) {
+        pt_first_local_folder(dir);
+    } else {
+        snprintf(dir, sizeof dir, "%s", lib->dir);
+    }
     add_folder(dir, song->info.strSinger);
     add_folder(dir, song->info.strAlbum);
     make_dirs(dir);
@@ -173,12 +179,30 @@ API uint32_t IOSDeviceImportAddSongPath(void *destination, const wchar16 *widePa
         if (!found) {
             memset(&song, 0, sizeof song);
             snprintf(song.path, sizeof song.path, "%s", path);
+            song.info.dbID = pt_hash(path);
+            pt_to_utf16(strrchr(path, '/') ? strrchr(path, '/') + 1 : path, song.info.strName, 100);
             pt_to_utf16(path, song.info.strFile, 260);
         }
         add_item(import, &song, found ? PT_OK : PT_ERR_NOT_FOUND);
     }
     pt_unlock();
     return import ? PT_OK : PT_ERR_NOT_FOUND;
+}
+
+/* Songs imported into the favourites are songs of the local folder library marked favourite. */
+static void mark_favorites(Import *import)
+{
+    for (int l = 0; l < pt_computer->libCount; l++) {
+        if (pt_computer->libs[l]->type == LIB_LOCAL_FOLDER) {
+            pt_scan_library(pt_computer->libs[l]);
+        }
+    }
+    for (int i = 0; i < import->count; i++) {
+        uint64_t id = pt_hash(import->items[i].copied);
+        if (import->items[i].copied[0]) {
+            LocalFavoriteAdd(LIB_LOCAL_FOLDER, &id, 1);
+        }
+    }
 }
 
 /* Copies the queued songs; the result is that of the last song that failed, or PT_OK. */
@@ -223,6 +247,9 @@ API uint32_t IOSDeviceImportFlush(void *destination)
     }
 
     pt_lock();
+    if (lib->type == LIB_LOCAL_FAVORITE) {
+        mark_favorites(import);
+    }
     pt_scan_library(lib);
     for (int i = 0; import->playlist && i < import->count; i++) {
         if (import->items[i].copied[0]) {

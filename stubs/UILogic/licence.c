@@ -10,7 +10,8 @@
  *   onetime   5  songs in one transfer once the batch allowance is used up
  *   dayin     3  transfers into the computer or a phone a day
  *   dayout    3  exports a day
- * and type 3 allows one first action a day. The daily counts start again each day.
+ * and type 3 allows two first actions a day: the start uses one and the day's first transfer
+ * the other. The daily counts start again each day.
  */
 #define _GNU_SOURCE
 #include "uilogic.h"
@@ -81,7 +82,7 @@ static void save_trial(const Trial *trial)
 
 static uint32_t day_limit(int type)
 {
-    return type == 3 ? 1 : type == 1 ? DAY_IN_LIMIT : 0;
+    return type == 3 ? 2 : type == 1 ? DAY_IN_LIMIT : 0;
 }
 
 static uint32_t left(uint32_t limit, uint32_t used)

@@ -72,6 +72,19 @@ static Folder *load_folders(int *count)
     return folders;
 }
 
+/* The first folder of the list, where songs imported into the favourites go. */
+void pt_first_local_folder(char *path)
+{
+    int count;
+    Folder *folders = load_folders(&count);
+    if (count > 0) {
+        snprintf(path, PATH_LEN, "%s", folders[0].path);
+    } else {
+        pt_join(path, pt_root(), "Computer/Music");
+    }
+    free(folders);
+}
+
 /* Saves the list and reads the local folder library's songs again. */
 static uint32_t save_folders(const Folder *folders, int count)
 {

@@ -298,7 +298,7 @@ static void remove_song_everywhere(Library *lib, Song *song)
 
 /*
  * Playlist 0 is the library itself. A song removed from the library, or removed with its file,
- * has its file deleted and leaves every playlist.
+ * has its file deleted and leaves every playlist; in the favourites it loses its mark instead.
  */
 API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count, uint8_t deleteFile)
 {
@@ -314,6 +314,9 @@ API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const u
         Song *song = pt_find_song(lib, songIds[i]);
         if (!song) {
             result = PT_ERR_NOT_FOUND;
+        } else if (lib->type == LIB_LOCAL_FAVORITE && (id == 0 || deleteFile)) {
+            remove_song_everywhere(lib, song);
+            LocalFavoriteDelete(LIB_LOCAL_FAVORITE, &songIds[i], 1);
         } else if (id != 0 && !deleteFile) {
             remove_song_path(playlist, relative_path(lib, song));
         } else if (remove(song->path) != 0) {
@@ -459,30 +462,6 @@ API uint32_t LocalFavoriteDelete(uint32_t libType, const uint64_t *ids, uint32_t
     }
     favorites_changed(libType, ids, count, 0);
     return out ? PT_OK : PT_ERR_FAIL;
-}
-
-/* The library and id of the song a favourite stands for. */
-API uint32_t LocalLibGetFarvoriteSongInfo(uint32_t libType, uint64_t songId, uint32_t *refLib, uint64_t *refId)
-{
-    char file[PATH_LEN], line[PATH_LEN + 64], *path;
-    uint32_t type, result = PT_ERR_NOT_FOUND;
-    uint64_t id;
-    (void)libType;
-    pt_lock();
-    pt_computer_file("Favorites.txt", file);
-    FILE *f = fopen(file, "r");
-    while (f && result != PT_OK && next_favorite(f, line, sizeof line, &type, &id, &path)) {
-        if (id == songId) {
-            *refLib = type;
-            *refId = id;
-            result = PT_OK;
-        }
-    }
-    if (f) {
-        fclose(f);
-    }
-    pt_unlock();
-    return result;
 }
 
 API uint32_t LocalLibRegistFavoriteChangeCB(FavoriteChanged callback, void *context)

@@ -12,7 +12,8 @@
  * Songs are the audio files in a library's folder and below; a song's name is its file name,
  * its album the folder it is in and its artist the folder above that. Playlists and favourites
  * are kept by this stand-in in text files beside the songs, and so are the name, artist, album,
- * genre, rating and cover set on a song. Deleting a song deletes its file.
+ * genre, rating and cover set on a song. Deleting a song deletes its file; deleting one from the
+ * favourites only takes its mark away.
  * Phones that appear or go away in <root>/Phones are reported as they come and go.
  *
  * The structures mirror the ones src/PInvoke declares, field for field (Pack = 1, UTF-16).
@@ -42,7 +43,7 @@ typedef uint16_t wchar16;
 
 /* LibraryType, DeviceType and DataModel.DeviceModelType of the C# side. */
 enum { LIB_LOCAL_ITUNES = 1, LIB_LOCAL_FOLDER = 2, LIB_LOCAL_FAVORITE = 3, LIB_IOS_ITUNES = 4, LIB_APPLE_IPOD = 5, LIB_SIMULATED = 300 };
-enum { DEV_COMPUTER = 0, DEV_IOS = 1, DEV_IPOD = 2, DEV_IPAD = 3 };
+enum { DEV_COMPUTER = 0, DEV_IOS = 1, DEV_IPOD = 2, DEV_IPAD = 5 };
 enum { MODEL_UNKNOWN = -1, MODEL_IPHONE = 0, MODEL_IPAD = 1, MODEL_IPOD = 2 };
 #define MEDIA_TYPE_MUSIC 1u
 
@@ -180,6 +181,7 @@ extern Device *pt_computer;
 
 /* locallib.c */
 void pt_scan_local_folders(Library *lib, int *capacity);
+void pt_first_local_folder(char *path);
 
 /* import.c */
 uint32_t pt_copy_into(Library *lib, const Song *song, char *destination);
@@ -189,6 +191,8 @@ void pt_load_playlists(Library *lib);
 uint32_t IOSDeviceAddMusicToPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count);
 void pt_load_favorites(Library *favorites);
 API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const uint64_t *songIds, uint32_t count, uint8_t deleteFile);
+API uint32_t LocalFavoriteAdd(uint32_t libType, const uint64_t *ids, uint32_t count);
+API uint32_t LocalFavoriteDelete(uint32_t libType, const uint64_t *ids, uint32_t count);
 
 /* tags.c */
 void pt_apply_tags(Song *song);

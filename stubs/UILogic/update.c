@@ -3,7 +3,7 @@
  * iTunes check and the error log.
  *
  * The update server's answer is the setting PHONTUNES_LATEST_VERSION: with no setting there is
- * no newer version; "<major>.<minor>" other than this copy's version is a newer one; anything
+ * no newer version; "<major>.<minor>" above this copy's version is a newer one; anything
  * else is an answer that can't be read, reported as a failed check. Links are the setting
  * PHONTUNES_LINK_BASE followed by "/" and the link's name; with no setting there are none.
  * iTunes is installed when the computer's iTunes folder exists.
@@ -15,7 +15,8 @@
 #include <stdlib.h>
 #include <string.h>
 
-#define CURRENT_VERSION "1.0"
+#define CURRENT_MAJOR 1u
+#define CURRENT_MINOR 0u
 
 static void link_url(const char *name, char *url, size_t length)
 {
@@ -41,7 +42,7 @@ API uint32_t PhoneTunesHasUpdate(PHONTUNESVERINFO *info)
     }
     info->iMajor = major;
     info->iMinor = minor;
-    info->iHaveNew = strcmp(latest, CURRENT_VERSION) != 0;
+    info->iHaveNew = major > CURRENT_MAJOR || (major == CURRENT_MAJOR && minor > CURRENT_MINOR);
     pt_to_utf16(latest, info->wzVersion, 32);
     link_url("download", url, sizeof url);
     pt_to_utf16(url, info->wzUpdateUrl, 260);
@@ -92,4 +93,9 @@ API uint32_t SetNoiTunesCheck(void)
 API void LogError(const wchar16 *description)
 {
     (void)description;
+}
+
+API void logRemoveMusic(void *device, uint32_t files, uint32_t result, uint32_t deleteFile)
+{
+    (void)device, (void)files, (void)result, (void)deleteFile;
 }

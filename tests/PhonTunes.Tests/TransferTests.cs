@@ -59,26 +59,30 @@ namespace DrateVan.PhonTunes.Tests
         public void FailedSongIsReportedAndOnlyItIsRetried()
         {
             List<string> files = MakeFiles("retry", "here.mp3");
-            string missing = Path.Combine(Path.GetDirectoryName(files[0]), "later.mp3");
-            files.Add(missing);
+            string[] missing = new[] { "later.mp3", "last.mp3" }.Select(n => Path.Combine(Path.GetDirectoryName(files[0]), n)).ToArray();
+            files.AddRange(missing);
             TransferDialogViewModel transfer = NewFileTransfer(Library("Computer", LibraryType.LocalFolder), 0, files);
 
             TransferCompletedEventArgs first = Run(transfer);
 
             Assert.Equal(TransferResult.PartlySucceed, first.Result);
-            Assert.Equal(1u, transfer._transferSongsState.CountFailNum());
+            Assert.Equal(2u, transfer._transferSongsState.CountFailNum());
             transfer._transferSongsState.BuildUIData();
             TransferResultSongs failed = new TransferResultSongs();
             transfer._transferSongsState.GetAllCheck(failed);
-            Assert.Equal(missing, Assert.Single(failed).FilePath);
+            Assert.Equal(missing, failed.Select(s => s.FilePath).OrderByDescending(f => f));
+            Assert.Equal(missing.Select(Path.GetFileName), failed.OrderByDescending(s => s.FilePath).Select(s => s.Name));
 
-            File.WriteAllText(missing, "now here");
+            foreach (string file in missing)
+            {
+                File.WriteAllText(file, "now here");
+            }
             transfer.ClearNotCheckItem(failed);
             TransferCompletedEventArgs retry = Run(transfer);
 
             Assert.Equal(TransferResult.AllSucceed, retry.Result);
-            Assert.Equal(1, retry.TotalCount);
-            Assert.Equal(2, transfer.TransferredMusicCount);
+            Assert.Equal(2, retry.TotalCount);
+            Assert.Equal(3, transfer.TransferredMusicCount);
         }
 
         [Fact]
