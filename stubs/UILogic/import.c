@@ -5,8 +5,8 @@
  * A song imported is a file copied into the library's folder, under <artist>/<album>/ when the
  * song has them; one imported into the favourites is copied into the first folder of the local
  * folder library and marked favourite. A file of the same name and size already there counts
- * as imported (PT_ALREADY_THERE); another file of that name gets a number after its name. The progress
- * callback is asked before each copy; a nonzero answer cancels the songs not copied yet.
+ * as imported (PT_ALREADY_THERE); another file of that name gets a number after its name. The
+ * progress callback is asked before each copy; a nonzero answer cancels the songs not copied yet.
  */
 #define _GNU_SOURCE
 #include "uilogic.h"
