@@ -167,10 +167,11 @@ namespace DrateVan.PhonTunes
             MusicDownloadQueue.CleanupTempFiles();
             base.OnStartup(e);
 
-            // Until the user asks not to be reminded, each start tells when iTunes is missing.
+            // Until the user asks not to be reminded, each start tells when iTunes is missing; the
+            // warning stays over the splash and main windows that open after it.
             if (UILogicFunctionsMapping.IsNeedCheckiTunes() != 0 && UILogicFunctionsMapping.AppGetItunesState() != 0)
             {
-                new OnItunesAlarmWindow().Show();
+                new OnItunesAlarmWindow { Topmost = true }.Show();
             }
         }
 

@@ -564,6 +564,11 @@ namespace DrateVan.PhonTunes
                         (control as DevicePlaylistUserControl).NavigateBack();
                     }
                 }
+                else if (!_viewModel.MobileDevices.Contains(_librariesUserControl.DataContext as DeviceViewModel))
+                {
+                    // The phone shown has gone: its libraries and playlist go with it.
+                    DeviceContent.Content = null;
+                }
             }
         }
 
@@ -1736,6 +1741,7 @@ namespace DrateVan.PhonTunes
                 _viewModel.CurrentSelectedMobileDevice = _viewModel.MobileDevices.First();
             }
             MobileDeviceListBox.Visibility = Visibility.Visible;
+            DownloadingTasksContentControl.Visibility = Visibility.Collapsed;
             OnlineResourceContentContainer.Visibility = Visibility.Collapsed;
 
             // The overlay is a Windows Forms browser drawn above the WPF content, so it has to be

@@ -225,6 +225,10 @@ namespace DrateVan.PhonTunes.UserControls
                 popupWindow.Owner = _parentWindow;
                 popupWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 popupWindow.ShowDialog();
+                if (viewModel.DuplcateDeletedCount > 0)
+                {
+                    selectedLibrary.RefreshLibrary();
+                }
             }
         }
 
@@ -342,6 +346,12 @@ namespace DrateVan.PhonTunes.UserControls
         /// </summary>
         private void OnPlaylistItemDoubleClick(object sender, MouseEventArgs e)
         {
+            // The library row around a playlist row gets the double-click too; only the row that
+            // was double-clicked, and so selected, takes it.
+            if (!(sender as TreeViewItem).IsSelected)
+            {
+                return;
+            }
             if ((sender as FrameworkElement).DataContext is PlayListDataModel)
             {
                 PlayListDataModel selectedPlaylist = (sender as FrameworkElement).DataContext as PlayListDataModel;

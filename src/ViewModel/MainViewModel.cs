@@ -210,10 +210,13 @@ namespace DrateVan.PhonTunes.ViewModel
 
         private void OnDeviceViewModelPrepared(object sender, EventArgs e)
         {
-            // Runs when the computer's libraries are loaded; the first library becomes selected,
-            // so SelectedLibrary is set before the button state reads it.
+            // Runs when the computer's libraries are loaded or refreshed; the first library becomes
+            // selected while none is, so SelectedLibrary is set before the button state reads it.
             CanRefreshDevice = true;
-            DeviceViewModel.SelectedLibrary = DeviceViewModel.LibrariesViewModel.FirstOrDefault();
+            if (DeviceViewModel.SelectedLibrary == null)
+            {
+                DeviceViewModel.SelectedLibrary = DeviceViewModel.LibrariesViewModel.FirstOrDefault();
+            }
             SetActionButtonsState();
             // Only the computer device subscribes here, so the event is raised once its current
             // model is ready.

@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using DrateVan.PhonTunes.DataModel;
 using System.Diagnostics;
 using DrateVan.PhonTunes.PInvoke;
+using DrateVan.PhonTunes.ConvertMusic;
 using System.Windows;
 using System.Windows.Threading;
 

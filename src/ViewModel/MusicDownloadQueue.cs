@@ -229,6 +229,12 @@ namespace DrateVan.PhonTunes.ViewModel
                                 musicToDownload.StartDownloading();
                                 DownloadHint = string.Format("Starting new download, file name {0}", musicToDownload.Name);
                             }
+                            else
+                            {
+                                // A task that neither starts nor resumes takes no place among
+                                // the running ones.
+                                continue;
+                            }
                             Debug.Assert(_currentDownloadingList.Count < DOWNLOAD_REQUESTS_LIMITATION, "More than 5 tasks is being processed!");
                             lock (_currentDownloadingList)
                             {

@@ -270,9 +270,9 @@ namespace DrateVan.PhonTunes.ViewModel
             else if (!VersionFunctionController.IsPurchasedVersion)
             {
                 VersionFunctionController versionController = VersionFunctionController.GetController();
-                // While the trial's batch allowance lasts, a transfer may take less than what is
-                // left of it; after that, a few songs at a time and a few times a day.
-                _isBatchTransfer = versionController.AvailableMaxBatchTransferCount > 0;
+                // While the trial's batch allowance can still take a song, a transfer may take less
+                // than what is left of it; after that, a few songs at a time and a few times a day.
+                _isBatchTransfer = VersionFunctionController.BatchOperationAllowed(1);
                 if (_isBatchTransfer && !VersionFunctionController.BatchOperationAllowed(_sourceSongs.Count))
                 {
                     error = PreparationError.BatchLimit;

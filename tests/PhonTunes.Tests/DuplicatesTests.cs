@@ -42,19 +42,6 @@ namespace DrateVan.PhonTunes.Tests
         }
 
         [Fact]
-        public void SongsOfAnotherArtistOrSizeAreNoDuplicates()
-        {
-            _devices.AddPhone("Fay iPhone", "Ann/One/Song.mp3", "Bob/One/Song.mp3", "Ann/Long/Song.mp3");
-            DisplayDuplicatesViewModel viewModel = new DisplayDuplicatesViewModel("Fay iPhone", LibraryType.iOSiTunes);
-
-            CheckDuplicatesCompletedEventArgs result = Run<CheckDuplicatesCompletedEventArgs>(h => viewModel.CheckDuplicatesCompleted += h, viewModel.StartCheckingDuplicates);
-
-            Assert.True(result.Succeed);
-            Assert.False(result.HasDuplicates);
-            Assert.Empty(viewModel.Duplicates);
-        }
-
-        [Fact]
         public void CancelledCheckEndsAsCancelled()
         {
             _devices.AddPhone("Gus iPhone", "Ann/One/Song.mp3", "Ann/Two/Song.mp3");

@@ -131,16 +131,16 @@ namespace DrateVan.PhonTunes.Tests
                 tooMany.StartTransfering();
                 Assert.True(tooMany.IsBatchLimitReached);
                 Assert.False(tooMany.IsTransferring);
-                Assert.False(NewFileTransfer(target, 0, Names(batchLeft - 1)).HasPreparationError);
+                string[] batch = Enumerable.Range(0, batchLeft - 1).Select(i => i + ".mp3").ToArray();
+                Assert.Equal(TransferResult.AllSucceed, Run(NewFileTransfer(target, 0, MakeFiles("batch", batch))).Result);
 
-                trial.SubstractBatchOperationFileCount(batchLeft);
                 Assert.True(NewFileTransfer(target, 0, Names((int)trial.MaxFileCountPerTime + 1)).IsDailyLimitReached);
+                List<string> one = MakeFiles("day", "one.mp3");
                 for (int i = 0; i < trial.MaxTimePerDay; i++)
                 {
-                    Assert.False(NewFileTransfer(target, 0, Names(1)).HasPreparationError);
-                    trial.SubStractOperationPerDay(1);
+                    Assert.Equal(TransferResult.AllSucceed, Run(NewFileTransfer(target, 0, one)).Result);
                 }
-                Assert.True(NewFileTransfer(target, 0, Names(1)).IsDailyLimitReached);
+                Assert.True(NewFileTransfer(target, 0, one).IsDailyLimitReached);
             }
             finally
             {
