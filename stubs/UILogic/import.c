@@ -197,12 +197,15 @@ static void mark_favorites(Import *import)
             pt_scan_library(pt_computer->libs[l]);
         }
     }
+    uint64_t *ids = malloc((size_t)(import->count + 1) * sizeof *ids);
+    uint32_t count = 0;
     for (int i = 0; i < import->count; i++) {
-        uint64_t id = pt_hash(import->items[i].copied);
         if (import->items[i].copied[0]) {
-            LocalFavoriteAdd(LIB_LOCAL_FOLDER, &id, 1);
+            ids[count++] = pt_hash(import->items[i].copied);
         }
     }
+    LocalFavoriteAdd(LIB_LOCAL_FOLDER, ids, count);
+    free(ids);
 }
 
 /* Copies the queued songs; the result is that of the last song that failed, or PT_OK. */

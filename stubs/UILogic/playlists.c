@@ -310,16 +310,14 @@ API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const u
         pt_unlock();
         return PT_ERR_NOT_FOUND;
     }
+    int unmark = lib->type == LIB_LOCAL_FAVORITE && (id == 0 || deleteFile);
     for (uint32_t i = 0; i < count; i++) {
         Song *song = pt_find_song(lib, songIds[i]);
         if (!song) {
             result = PT_ERR_NOT_FOUND;
-        } else if (lib->type == LIB_LOCAL_FAVORITE && (id == 0 || deleteFile)) {
-            remove_song_everywhere(lib, song);
-            LocalFavoriteDelete(LIB_LOCAL_FAVORITE, &songIds[i], 1);
         } else if (id != 0 && !deleteFile) {
             remove_song_path(playlist, relative_path(lib, song));
-        } else if (remove(song->path) != 0) {
+        } else if (!unmark && remove(song->path) != 0) {
             result = PT_ERR_FAIL;
         } else {
             remove_song_everywhere(lib, song);
@@ -327,6 +325,9 @@ API uint32_t IOSDeviceRemoveMusicFromPlayList(void *handle, uint64_t id, const u
     }
     if (save_playlists(lib) != PT_OK) {
         result = PT_ERR_FAIL;
+    }
+    if (unmark) {
+        LocalFavoriteDelete(LIB_LOCAL_FAVORITE, songIds, count);
     }
     pt_unlock();
     return result;
