@@ -1,8 +1,9 @@
+using System;
 using System.Threading;
 
 namespace DrateVan.PhonTunes
 {
-    public class PTAutoLock
+    public class PTAutoLock : IDisposable
     {
         /// <summary>
         /// The constructor blocks until the event is signalled, and the event resets itself on
@@ -15,9 +16,18 @@ namespace DrateVan.PhonTunes
         }
 
         /// <summary>
-        /// The event is only released when the garbage collector finalizes this object, which
-        /// happens at an unpredictable time or not at all, so other waiters can stay blocked long
-        /// after the scope ends.
+        /// Releases the event when the guarded scope ends (a using block); the finalizer then
+        /// has nothing left to release.
+        /// </summary>
+        public void Dispose()
+        {
+            _evt.Set();
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// A lock that is never disposed is released only when the garbage collector finalizes
+        /// this object, which happens at an unpredictable time or not at all.
         /// </summary>
         ~PTAutoLock()
         {

@@ -17,12 +17,17 @@ namespace DrateVan.PhonTunes
 
         public void Add(String id, PhonTunesDeviceInfo devInfo)
         {
-            // Dictionary.Add throws on a duplicate id; the event is then never set, and every
-            // later call on this container blocks.
+            // Dictionary.Add throws on a duplicate id; the event is set again all the same, so
+            // later calls on this container still get through.
             _lock.WaitOne();
-            _devicesInfo.Add(id, devInfo);
-            
-            _lock.Set();
+            try
+            {
+                _devicesInfo.Add(id, devInfo);
+            }
+            finally
+            {
+                _lock.Set();
+            }
         }
 
         public PhonTunesDeviceInfo GetDeviceInfo(String id)
@@ -118,19 +123,24 @@ namespace DrateVan.PhonTunes
             _lock.WaitOne();
 
             bool cached = false;
-            if (_devicesInfo.ContainsKey(id))
+            try
             {
-                PhonTunesDeviceInfo devInfo = _devicesInfo[id];
-                if (devInfo != null)
+                if (_devicesInfo.ContainsKey(id))
                 {
-                    // The indexer throws for an unknown library pointer; the event is then never
-                    // set, and every later call blocks.
-                    PhonTunesLibraryInfo lib = devInfo.LibrariesInfo[libPtr];
-                    cached = (lib.GetCachedMediaSong(musicID) != null);
+                    PhonTunesDeviceInfo devInfo = _devicesInfo[id];
+                    if (devInfo != null)
+                    {
+                        // The indexer throws for an unknown library pointer; the event is set
+                        // again all the same.
+                        PhonTunesLibraryInfo lib = devInfo.LibrariesInfo[libPtr];
+                        cached = (lib.GetCachedMediaSong(musicID) != null);
+                    }
                 }
             }
-
-            _lock.Set();
+            finally
+            {
+                _lock.Set();
+            }
 
             return cached;
         }
@@ -139,18 +149,24 @@ namespace DrateVan.PhonTunes
         {
             MEDIASONG mediaMusic = null;
             _lock.WaitOne();
-            if (_devicesInfo.ContainsKey(id))
+            try
             {
-                PhonTunesDeviceInfo devInfo = _devicesInfo[id];
-                if (devInfo != null)
+                if (_devicesInfo.ContainsKey(id))
                 {
-                    // The same rule applies here: an unknown library pointer throws before the
-                    // event is set, and the container deadlocks.
-                    PhonTunesLibraryInfo lib = devInfo.LibrariesInfo[libPtr];
-                    mediaMusic = lib.GetCachedMediaSong(musicID);
+                    PhonTunesDeviceInfo devInfo = _devicesInfo[id];
+                    if (devInfo != null)
+                    {
+                        // The same rule applies here: an unknown library pointer throws, and the
+                        // event is set again all the same.
+                        PhonTunesLibraryInfo lib = devInfo.LibrariesInfo[libPtr];
+                        mediaMusic = lib.GetCachedMediaSong(musicID);
+                    }
                 }
             }
-            _lock.Set();
+            finally
+            {
+                _lock.Set();
+            }
 
             return mediaMusic;
         }

@@ -52,6 +52,7 @@ namespace DrateVan.PhonTunes
             }
             else
             {
+                Marshal.FreeHGlobal(ptrDeviceInfo);
                 throw new PhonTunesCommonException(result, "Failed to load device info.", PhonTunesCommonErrorType.PTE_Common);
             }
 
@@ -73,12 +74,11 @@ namespace DrateVan.PhonTunes
             {
                 IntPtr tempLibPtr = IntPtr.Zero;
                 //获取库
-                result = UILogicFunctionsMapping.IOSDeviceGetLibrary(_devicePtr, index, out tempLibPtr);
+                // The index advances with every call, so a zero handle or a library whose info
+                // fails is skipped and the loop still moves on.
+                result = UILogicFunctionsMapping.IOSDeviceGetLibrary(_devicePtr, index++, out tempLibPtr);
                 if (result == 0 && tempLibPtr != IntPtr.Zero)
                 {
-                    // The index advances before the info call, so a library whose info fails is
-                    // skipped and the loop still moves on.
-                    index++;
                     //获取库信息
                     uint libInfoResult = 0;
                     PhonTunes.PInvoke.LIBRARYINFO libInfo = new PhonTunes.PInvoke.LIBRARYINFO();

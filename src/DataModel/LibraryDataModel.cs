@@ -164,12 +164,10 @@ namespace DrateVan.PhonTunes.DataModel
                 LibraryPlaylistsLoading(this, new LibraryPlaylistsLoadingEventArgs(LibraryType, DeviceId));
             }
 
-            // Playlists is cleared and filled on the worker thread, while AddPlaylist and
-            // DeletePlaylist on other threads read or change the same list.
-            if (Playlists.Count > 0)
-            {
-                Playlists.Clear();
-            }
+            // The playlists are gathered in a list of their own; LoadPlaylistsDone puts them in
+            // Playlists on the thread that started the load, where AddPlaylist, DeletePlaylist and
+            // UnselectAllMusic use it.
+            List<PlayListDataModel> loadedPlaylists = new List<PlayListDataModel>();
 
             List<PlayListDataModel> playsListInLib = _controller.LoadLibraryPlaylists(DeviceId, LibraryType);
 
@@ -186,20 +184,28 @@ namespace DrateVan.PhonTunes.DataModel
                     playlist.Owner = this;
                     playlist.Count = (uint)playlist.Songs.Count;
 
-                    Playlists.Add(playlist);
+                    loadedPlaylists.Add(playlist);
 
                     Debug.WriteLine(string.Format("Playlist loaded, Playlist name is {0}, playlist song count is {1}",
                                                     playlist.PlayListName, playlist.Songs.Count));
                 }
             }
+            e.Result = loadedPlaylists;
         }
 
         /// <summary>
         /// Reactivates the device that StartLoadLibraryMusic deactivated. This runs even if loading
-        /// threw an exception, because RunWorkerCompleted fires either way.
+        /// threw an exception, because RunWorkerCompleted fires either way; the playlists are then
+        /// left as they were.
         /// </summary>
         private void LoadPlaylistsDone(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error == null)
+            {
+                Playlists.Clear();
+                Playlists.AddRange((List<PlayListDataModel>)e.Result);
+            }
+
             if (LibraryPlaylistsLoaded != null)
             {
                 LibraryPlaylistsLoaded(this, new LibraryPlaylistsLoadedEventArgs(LibraryType, DeviceId));
@@ -223,15 +229,14 @@ namespace DrateVan.PhonTunes.DataModel
                 {
                     var releaseCode = _controller.RefreshLibrary(DeviceId, LibraryType);
                     IsRefreshing = true;
-                    // The selection is cleared from the worker thread, so a UI reading
-                    // SelectedMusicId at the same time can see it change.
-                    SelectedMusicId.Clear();
                     if (releaseCode == 0)
                     {
                         StartLoadLibraryMusic();
                     }
                 };
 
+            // The selection is cleared here, on the caller's thread, where the UI reads it.
+            SelectedMusicId.Clear();
             backgroundWorker.RunWorkerAsync();
         }
 

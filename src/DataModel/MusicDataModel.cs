@@ -356,7 +356,7 @@ namespace DrateVan.PhonTunes.DataModel
                         return mts.Count() > 0;
                     }
 
-                    return mts != null;
+                    return mts.Count() > 0;
                 }
 
                 return false;
@@ -405,6 +405,7 @@ namespace DrateVan.PhonTunes.DataModel
                 this) )
             {
                 this.NotifyPropertyChanged("IsFavorited");
+                return true;
             }
             return false;
         }
@@ -418,6 +419,7 @@ namespace DrateVan.PhonTunes.DataModel
                 new MusicDataModel[] { this } ) )
             {
                 this.NotifyPropertyChanged("IsFavorited");
+                return true;
             }
             return false;
         }

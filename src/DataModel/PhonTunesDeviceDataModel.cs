@@ -86,6 +86,11 @@ namespace DrateVan.PhonTunes.DataModel
 
         private void OnLoadingDeviceDone(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A load that failed is told, not left as a device without its libraries.
+            if (e.Error != null)
+            {
+                (Application.Current as App).NotifyUserWithErrorMessage(e.Error.Message);
+            }
         }
 
         private void LoadDeviceAsync(object sender, DoWorkEventArgs e)
@@ -96,22 +101,26 @@ namespace DrateVan.PhonTunes.DataModel
                 _controller.CleanUpCache(this.DeviceId);
             }
 
-            // An existing collection is cleared rather than replaced, so anything holding the
-            // Libraries instance keeps the same object.
-            if (this.Libraries == null)
-            {
-                this.Libraries = new System.Collections.ObjectModel.ObservableCollection<LibraryDataModel>();
-            }
-            else
-            {
-                this.Libraries.Clear();
-            }
-
             var libs = _controller.GetLibraries(this.DeviceId);
-            foreach (var library in libs)
+            // An existing collection is cleared rather than replaced, so anything holding the
+            // Libraries instance keeps the same object. It is changed on the UI thread, which
+            // reads and binds it.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                this.Libraries.Add(library);
-            }
+                if (this.Libraries == null)
+                {
+                    this.Libraries = new System.Collections.ObjectModel.ObservableCollection<LibraryDataModel>();
+                }
+                else
+                {
+                    this.Libraries.Clear();
+                }
+
+                foreach (var library in libs)
+                {
+                    this.Libraries.Add(library);
+                }
+            }));
 
             for (int i = 0; i < this.Libraries.Count; i++)
             {

@@ -643,11 +643,10 @@ namespace DrateVan.PhonTunes.DataModel
             // RefreshAllSongSelectedStatus, OnSortingChanged and OnFilterChanged skip their work
             // while the list is being filled, and it stays true until RunWorkerCompleted.
             IsMusicLoading = true;
-            // Assigning through the Songs setter replaces the default collection view and hooks
-            // CollectionChanged on the new view. Songs.Add below goes to a plain List, so the view
-            // is never told about each added song and only catches up when it is refreshed on
-            // completion.
-            Songs = new List<MusicDataModel>();
+            // The songs are gathered in a list of their own and handed to Songs on completion, on
+            // the thread that started the load, so the default collection view that the Songs
+            // setter makes belongs to the UI thread.
+            List<MusicDataModel> songs = new List<MusicDataModel>();
             if (_controller == null)
             {
                 _controller = PhonTunesMusicTransferController.GetController();
@@ -664,7 +663,7 @@ namespace DrateVan.PhonTunes.DataModel
 
             Count = count;
 
-            // Any index the controller returns null for is skipped, so Songs.Count can end up
+            // Any index the controller returns null for is skipped, so songs.Count can end up
             // below Count. Count keeps the device-reported number and is the figure
             // SelectionStatisticInPlaylist shows.
             for (int i = 0; i < count; i++)
@@ -682,17 +681,24 @@ namespace DrateVan.PhonTunes.DataModel
                 }
                 if (model != null)
                 {
-                    Songs.Add(model);
+                    songs.Add(model);
                 }
             }
+            e.Result = songs;
         }
         /// <summary>
         /// Runs after DoWork and clears IsMusicLoading before anything else, because
-        /// OnFilterChanged and OnSortingChanged do nothing while it is still set.
+        /// OnFilterChanged and OnSortingChanged do nothing while it is still set. A failed load
+        /// keeps the songs it had and NeedReload, and reports nothing loaded.
         /// </summary>
         void loadMusicBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsMusicLoading = false;
+            if (e.Error != null)
+            {
+                return;
+            }
+            Songs = (List<MusicDataModel>)e.Result;
             NeedReload = false;
             if (PlayListSongsLoaded != null)
             {

@@ -41,6 +41,7 @@ namespace DrateVan.PhonTunes.DataModel
         public PlayListSourceDataModel()
         {
             _controller = PhonTunesMusicTransferController.GetController();
+            _musicLists = new ObservableCollection<PlayListDataModel>();
         }
 
         public void SetAllListReload()

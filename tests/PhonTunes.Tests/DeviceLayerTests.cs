@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
 using Xunit;
@@ -82,6 +84,28 @@ namespace DrateVan.PhonTunes.Tests
             Assert.Equal(0u, _controller.RemovePlayListFromLibrary("Dan iPhone", LibraryType.iOSiTunes, 2));
             Assert.NotEqual(0u, _controller.RemovePlayListFromLibrary("Dan iPhone", LibraryType.iOSiTunes, 2));
             Assert.Equal(0u, _controller.RenamePlayListInLibrary("Dan iPhone", LibraryType.iOSiTunes, 3, "Home"));
+        }
+
+        [Fact]
+        public void DeviceListStaysUsableAfterACallThatFails()
+        {
+            var devices = new PTMusicDeviceContainer();
+            var device = new PhonTunesDeviceInfo(new IntPtr(1));
+            devices.Add("Eve iPhone", device);
+
+            Action[] failing =
+            {
+                () => devices.Add("Eve iPhone", device),
+                () => devices.SourceMusicCached("Eve iPhone", new IntPtr(2), 1),
+                () => devices.GetCachedMediaSong("Eve iPhone", new IntPtr(2), 1),
+            };
+            foreach (Action call in failing)
+            {
+                Assert.Throws<AggregateException>(() => Task.Run(call).Wait(TimeSpan.FromSeconds(5)));
+            }
+            Task<PhonTunesDeviceInfo> found = Task.Run(() => devices.GetDeviceInfo("Eve iPhone"));
+            Assert.True(found.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Same(device, found.Result);
         }
     }
 }
