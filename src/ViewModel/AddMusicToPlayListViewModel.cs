@@ -27,6 +27,7 @@ namespace DrateVan.PhonTunes.ViewModel
         {
             _playlistId = targetPlayListId;
             _deviceId = deviceId;
+            _libDataModel = selectedPlaylist.Owner;
             _selectedSongs = new List<MusicDataModel>();
             foreach (var s in selectedPlaylist.SongsView)
             {

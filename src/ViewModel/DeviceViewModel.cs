@@ -83,9 +83,9 @@ namespace DrateVan.PhonTunes.ViewModel
 
         void OnLibraryViewModelPlaylistsLoaded(object sender, EventArgs e)
         {
-            // Checked against the libraries added so far. On an empty collection All returns true,
-            // so the device counts as prepared.
-            if (LibrariesViewModel.All(vm => (!vm.LoadingPlaylists && !vm.IsRefrehing)))
+            // Checked against the libraries added so far; with none added yet the device is not
+            // prepared.
+            if (LibrariesViewModel.Count > 0 && LibrariesViewModel.All(vm => (!vm.LoadingPlaylists && !vm.IsRefrehing)))
             {
                 IsDevicePrepared = true;
                 if (DeviceViewModelPrepared != null)
@@ -177,8 +177,8 @@ namespace DrateVan.PhonTunes.ViewModel
         string GetDeviceAvailableStorage()
         {
             ulong usedSpace = 0;
-            // Uses the first library's type when nothing is selected. First throws if
-            // LibrariesViewModel is empty at this point.
+            // Uses the first library's type when nothing is selected; the device is prepared only
+            // once LibrariesViewModel holds a library.
             ulong totalSpace = PhonTunesMusicTransferController.GetController().GetDeviceAvailableStorage(DeviceDataModel.DeviceId,
                 SelectedLibrary == null ? LibrariesViewModel.First().LibraryType : SelectedLibrary.LibraryType, out usedSpace);
             string totalSpaceUnit = string.Empty;

@@ -114,98 +114,106 @@ namespace DrateVan.PhonTunes.ViewModel
             // Serialises device events so a connect and a disconnect for the same phone cannot
             // interleave their list lookups and removals.
             _lock.WaitOne();
-            if (e.IsNewDevice)//be connected
+            try
             {
-                PhonTunesDeviceDataModel deviceDataModel = _controller.GetPhonTunesDeviceDataModel(e.DeviceId);
-                if (deviceDataModel.DeviceType == DeviceType.Computer)
-				{
-					// A later computer connect replaces this model; the old one keeps its handler
-					// but is no longer referenced here.
-					_deviceViewModel = new DeviceViewModel(deviceDataModel);
-                    _deviceViewModel.DeviceViewModelPrepared += new EventHandler(OnDeviceViewModelPrepared);
-                    _deviceViewModel.LoadLibrarys();
-                }
-                else if (deviceDataModel.DeviceType!= DeviceType.Unknown)
+                if (e.IsNewDevice)//be connected
                 {
-                    if (MobileDevices == null)
-                    {
-                        MobileDevices = new ObservableCollection<DeviceViewModel>();                        
+                    PhonTunesDeviceDataModel deviceDataModel = _controller.GetPhonTunesDeviceDataModel(e.DeviceId);
+                    if (deviceDataModel.DeviceType == DeviceType.Computer)
+    				{
+    					// A later computer connect replaces this model; the old one keeps its handler
+    					// but is no longer referenced here.
+    					_deviceViewModel = new DeviceViewModel(deviceDataModel);
+                        _deviceViewModel.DeviceViewModelPrepared += new EventHandler(OnDeviceViewModelPrepared);
+                        _deviceViewModel.LoadLibrarys();
                     }
-                    DeviceViewModel connectedMobileDevice = new DeviceViewModel(deviceDataModel);
-                    //if this device is already there, replace it.
-                    DeviceViewModel device = MobileDevices.FirstOrDefault((m) => m.DeviceDataModel.DeviceId == e.DeviceId);
-                    if (device != null)
+                    else if (deviceDataModel.DeviceType!= DeviceType.Unknown)
                     {
-                        // A new delegate of the same method and target removes the earlier
-                        // subscription, because delegates compare by method and target.
-                        device.DeviceViewModelPrepared -= new EventHandler(OnMobileDeviceViewModelPrepared);
-                        MobileDevices.Remove(device);
-                    }
-                    // List changes happen on the UI thread because the collection is bound to the
-                    // view; this lambda runs later, after the lock is released.
-                    Application.Current.Dispatcher.BeginInvoke(new Action(delegate
-                    {
-                        MobileDevices.Add(connectedMobileDevice);     
-                        HasNoMobileDeviceConnected = false;
-                        // Only the first phone becomes selected automatically; later phones leave
-                        // the current choice alone.
-                        if (MobileDevices.Count == 1)
+                        if (MobileDevices == null)
                         {
-                            if (IsShowingMusicContent)
-                            {
-                                CurrentSelectedMobileDevice = connectedMobileDevice;
-                            }
-                            if (FirstMobileDeviceLoaded != null)
-                            {
-                                FirstMobileDeviceLoaded(this, new EventArgs());
-                            }
+                            MobileDevices = new ObservableCollection<DeviceViewModel>();                        
                         }
-                    }));
-                    // The handler is attached after loading starts, so a load that signals
-                    // completion synchronously would not mark this device prepared.
-                    connectedMobileDevice.LoadLibrarys();
-                    connectedMobileDevice.DeviceViewModelPrepared += new EventHandler(OnMobileDeviceViewModelPrepared);
+                        DeviceViewModel connectedMobileDevice = new DeviceViewModel(deviceDataModel);
+                        //if this device is already there, replace it.
+                        DeviceViewModel device = MobileDevices.FirstOrDefault((m) => m.DeviceDataModel.DeviceId == e.DeviceId);
+                        if (device != null)
+                        {
+                            // A new delegate of the same method and target removes the earlier
+                            // subscription, because delegates compare by method and target.
+                            device.DeviceViewModelPrepared -= new EventHandler(OnMobileDeviceViewModelPrepared);
+                            Application.Current.Dispatcher.BeginInvoke(new Action(() => MobileDevices.Remove(device)));
+                        }
+                        // List changes happen on the UI thread because the collection is bound to the
+                        // view; the removal above and this lambda run later, in that order, after the
+                        // lock is released.
+                        Application.Current.Dispatcher.BeginInvoke(new Action(delegate
+                        {
+                            MobileDevices.Add(connectedMobileDevice);     
+                            HasNoMobileDeviceConnected = false;
+                            // Only the first phone becomes selected automatically; later phones leave
+                            // the current choice alone.
+                            if (MobileDevices.Count == 1)
+                            {
+                                if (IsShowingMusicContent)
+                                {
+                                    CurrentSelectedMobileDevice = connectedMobileDevice;
+                                }
+                                if (FirstMobileDeviceLoaded != null)
+                                {
+                                    FirstMobileDeviceLoaded(this, new EventArgs());
+                                }
+                            }
+                        }));
+                        // The handler is attached after loading starts, so a load that signals
+                        // completion synchronously would not mark this device prepared.
+                        connectedMobileDevice.LoadLibrarys();
+                        connectedMobileDevice.DeviceViewModelPrepared += new EventHandler(OnMobileDeviceViewModelPrepared);
+                    }
+                }
+                else
+                {
+                    // An unknown device that disconnects is not in the list and is ignored.
+                    DeviceViewModel removedDevice = MobileDevices.FirstOrDefault((m) =>m.DeviceDataModel.DeviceId == e.DeviceId);
+                    if (removedDevice != null)
+                    {
+                        removedDevice.DeviceViewModelPrepared -= new EventHandler(OnMobileDeviceViewModelPrepared);
+                        Application.Current.Dispatcher.BeginInvoke(new Action(delegate
+                        {
+                            // Before removing the selected phone, the selection moves to its
+                            // neighbour: the previous entry when it is last, otherwise the next one.
+                            // For devices [A,B,C], removing C selects B and removing A selects B.
+                            // Removing a phone that is not selected leaves the selection alone.
+                            if (MobileDevices.Count > 1 && removedDevice == CurrentSelectedMobileDevice)
+                            {
+                                int index = MobileDevices.IndexOf(removedDevice);
+                                if (index == MobileDevices.Count - 1)
+                                {
+                                    CurrentSelectedMobileDevice = MobileDevices[index - 1];
+                                }
+                                else
+                                {
+                                    CurrentSelectedMobileDevice = MobileDevices[index + 1];
+                                }
+                            }
+                            else if (MobileDevices.Count <= 1)
+                            { 
+                                //the only connected device has gone.
+                                if (IsShowingMusicContent)
+                                {
+                                    // The empty-state flag is only raised while music content is
+                                    // showing.
+                                    HasNoMobileDeviceConnected = true;
+                                }
+                            }
+                            MobileDevices.Remove(removedDevice);
+                        }));
+                    }
                 }
             }
-            else
+            finally
             {
-                // An unknown device that disconnects is not in the list and is ignored.
-                DeviceViewModel removedDevice = MobileDevices.FirstOrDefault((m) =>m.DeviceDataModel.DeviceId == e.DeviceId);
-                if (removedDevice != null)
-                {
-                    removedDevice.DeviceViewModelPrepared -= new EventHandler(OnMobileDeviceViewModelPrepared);
-                    Application.Current.Dispatcher.BeginInvoke(new Action(delegate
-                    {
-                        // Before removing the selected phone, the selection moves to its
-                        // neighbour: the previous entry when it is last, otherwise the next one.
-                        // For devices [A,B,C], removing C selects B and removing A selects B.
-                        if (MobileDevices.Count > 1)
-                        {
-                            int index = MobileDevices.IndexOf(removedDevice);
-                            if (index == MobileDevices.Count - 1)
-                            {
-                                CurrentSelectedMobileDevice = MobileDevices[index - 1];
-                            }
-                            else
-                            {
-                                CurrentSelectedMobileDevice = MobileDevices[index + 1];
-                            }
-                        }
-                        else
-                        { 
-                            //the only connected device has gone.
-                            if (IsShowingMusicContent)
-                            {
-                                // The empty-state flag is only raised while music content is
-                                // showing.
-                                HasNoMobileDeviceConnected = true;
-                            }
-                        }
-                        MobileDevices.Remove(removedDevice);
-                    }));
-                }
+                _lock.Set();
             }
-            _lock.Set();
         }
 
         private void OnDeviceViewModelPrepared(object sender, EventArgs e)
@@ -323,7 +331,8 @@ namespace DrateVan.PhonTunes.ViewModel
         }
         /// <summary>
         /// Switching grouping reloads the filters for the selected library and applies the first
-        /// one, or falls back to the ungrouped search when there are none.
+        /// one, or falls back to the ungrouped search when there are none. With no library
+        /// selected yet, only the grouping changes.
         /// </summary>
         public void SetCurrentViewType(FilterViewType viewType)
         {
@@ -339,17 +348,17 @@ namespace DrateVan.PhonTunes.ViewModel
             if (DeviceViewModel.SelectedLibrary != null)
             {
                 DeviceViewModel.SelectedLibrary.GetFilters(viewType);
-            }
-            LibraryMusicViewFilter filter = DeviceViewModel.SelectedLibrary.ViewFilters.FirstOrDefault();
-            if (filter != null)
-            {
-                ViewFilter = filter;
-                ViewFilter.IsSelected = true;
-                DeviceViewModel.SelectedLibrary.DoFilterInFilterView(ViewFilter);
-            }
-            else
-            {
-                DeviceViewModel.SelectedLibrary.DoSearchInDefaultView();
+                LibraryMusicViewFilter filter = DeviceViewModel.SelectedLibrary.ViewFilters.FirstOrDefault();
+                if (filter != null)
+                {
+                    ViewFilter = filter;
+                    ViewFilter.IsSelected = true;
+                    DeviceViewModel.SelectedLibrary.DoFilterInFilterView(ViewFilter);
+                }
+                else
+                {
+                    DeviceViewModel.SelectedLibrary.DoSearchInDefaultView();
+                }
             }
         }
 

@@ -316,10 +316,10 @@ namespace DrateVan.PhonTunes.ViewModel
 
         private void OnCurrentSelectedPlayListSongsLoaded(object sender, PlayListLoadCompletedEventArgs e)
         {
-            // Completions for another device or another playlist are ignored, since the selection
-            // may have changed during the load. The handler is never detached, so it can fire
-            // again later.
-            if (e.DeviceId == this.CurrentSelectedSource.Id && e.PlayListId == this.CurrentSelectedPlayList.Id)
+            // Completions for another device or another playlist, or with no playlist selected,
+            // are ignored, since the selection may have changed during the load. The handler stays
+            // attached, so it can fire again later.
+            if (this.CurrentSelectedPlayList != null && e.DeviceId == this.CurrentSelectedSource.Id && e.PlayListId == this.CurrentSelectedPlayList.Id)
             {
                 ShowInfo = false;
                 StatusType = DeviceStatusType.Ok;
@@ -364,10 +364,10 @@ namespace DrateVan.PhonTunes.ViewModel
                  */
                 if (currentDeviceWithDeviceId != null)
                 {
-                    // Runs on the dispatcher of the thread raising this event, not
-                    // Application.Current's, so the old entry may be removed before or after the
-                    // insert queued below; the queued insert reads dataModel captured here.
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => _devices.Remove(currentDeviceWithDeviceId)));
+                    // Queued on the UI dispatcher ahead of the insert below, so the old entry is
+                    // removed before the new one is added; the queued insert reads dataModel
+                    // captured here.
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() => _devices.Remove(currentDeviceWithDeviceId)));
                 }
                   
                 var dataModel = _transferController.GetDeviceDataModel(e.DeviceId);
@@ -536,6 +536,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 // running load just shows the scanning status.
                 if (CurrentSelectedPlayList.NeedReload && !CurrentSelectedPlayList.IsMusicLoading)
                 {
+                    CurrentSelectedPlayList.PlayListSongsLoaded -= OnCurrentSelectedPlayListSongsLoaded;
                     CurrentSelectedPlayList.PlayListSongsLoaded += OnCurrentSelectedPlayListSongsLoaded;
                     CurrentSelectedPlayList.StartLoadingPlayListMusic();
                     ShowInfo = true;
@@ -1010,12 +1011,9 @@ namespace DrateVan.PhonTunes.ViewModel
             if (_waitTimer == null)
             {
                 _waitTimer = new System.Windows.Threading.DispatcherTimer();
-            }
-            if (!_waitTimer.IsEnabled)
-            {
                 _waitTimer.Interval = TimeSpan.FromSeconds(30d);
-                // A new Tick handler is added each time the timer is restarted, so repeated calls
-                // stack handlers on the same timer.
+                // The Tick handler is added once, with the timer, so a restart does not stack
+                // another one.
                 _waitTimer.Tick += (d, e) =>
                 {
                     System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
@@ -1039,7 +1037,9 @@ namespace DrateVan.PhonTunes.ViewModel
                     }), System.Windows.Threading.DispatcherPriority.Normal);
 
                 };
-
+            }
+            if (!_waitTimer.IsEnabled)
+            {
                 this.ShowInfo = true;
                 this._waitTimer.Start();
             }

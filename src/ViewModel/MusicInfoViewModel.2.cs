@@ -430,7 +430,8 @@ namespace DrateVan.PhonTunes.ViewModel
 
         private void EndGettingThumbnailCoverImageSource(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (e.Result != null)
+            // A failed worker leaves the current cover in place.
+            if (e.Error == null && e.Result != null)
             {
                 var bitmapImage = e.Result as BitmapImage;
                 if (bitmapImage != null)

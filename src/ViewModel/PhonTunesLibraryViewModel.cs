@@ -354,6 +354,8 @@ namespace DrateVan.PhonTunes.ViewModel
                 if (currentPlaylist != null)
                 {
                     currentPlaylist.Songs.AddRange(selectedMusic);
+                    _cachedAlbumViewFilters.Remove(targetPlaylistId);
+                    _cachedArtistViewFilters.Remove(targetPlaylistId);
                 }                
             }
         }
@@ -705,7 +707,8 @@ namespace DrateVan.PhonTunes.ViewModel
         /// Builds the artist or album tiles for the selected playlist, or for the whole library
         /// when id is 0, and caches them per playlist id. A later call for the same playlist and
         /// type reuses the cached tiles, so thumbnails are fetched only once until RefreshLibrary
-        /// clears the cache. Tiles are sorted by name.
+        /// clears the cache; AddMusicToPlaylist drops the tiles of the playlist it adds to. Tiles
+        /// are sorted by name.
         /// </summary>
         public void GetFilters(FilterViewType filterType)
         {

@@ -67,8 +67,7 @@ namespace DrateVan.PhonTunes.ViewModel
             FileType = FileType.Substring(index + 1);
             DisplayRating = model.DisplayRating;
 
-            if (FileType == "MP3" || FileType == "M4A")
-                _bCanEditFile = true;
+            _bCanEditFile = FileType == "MP3" || FileType == "M4A";
         }
 
         public void CopySongData(MEDIASONG song)
