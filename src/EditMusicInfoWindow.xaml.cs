@@ -80,13 +80,14 @@ namespace DrateVan.PhonTunes
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
             // Disabling the window blocks repeated clicks while saving. Save runs only when
-            // something changed. If the edit failed, the window stays open and is enabled again.
+            // something changed; the read-only raw view model saves nothing. If the edit failed,
+            // the window stays open and is enabled again.
             this.IsEnabled = false;
-            if (_viewModel.HasPropertyChanged)
+            if (_viewModel != null && _viewModel.HasPropertyChanged)
             {
                 _viewModel.Save();
             }
-            if (!_viewModel.IsEditFailed)
+            if (_viewModel == null || !_viewModel.IsEditFailed)
             {
                 this.Close();
             }
@@ -134,8 +135,11 @@ namespace DrateVan.PhonTunes
             CoverThumbnailImage.Source = image;
             // The path and the Add process tell the view model to attach this picture when it
             // saves.
-            _viewModel.LocalCoverImageFilePath = _selectedImagePath;
-            _viewModel.CoverImageProcess = CoverImageProcess.Add;
+            if (_viewModel != null)
+            {
+                _viewModel.LocalCoverImageFilePath = _selectedImagePath;
+                _viewModel.CoverImageProcess = CoverImageProcess.Add;
+            }
             if (image != null)
                 PlaceHolderImage.Visibility = Visibility.Collapsed;
         }
@@ -144,7 +148,7 @@ namespace DrateVan.PhonTunes
         {
             // Setting Delete marks the cover for removal. The preview is then cleared and the
             // placeholder shown again.
-            _viewModel.CoverImageProcess = CoverImageProcess.Delete;
+            if (_viewModel != null) _viewModel.CoverImageProcess = CoverImageProcess.Delete;
             _selectedImagePath = string.Empty;
             CoverThumbnailImage.Source = null;
             PlaceHolderImage.Visibility = Visibility.Visible;

@@ -1037,9 +1037,9 @@ namespace DrateVan.PhonTunes
                     _viewModel.DeviceViewModel.SelectedLibrary.RefreshLibrary();
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-                MessageBox.Show("No select library.");
+                MessageBox.Show(_viewModel.DeviceViewModel.SelectedLibrary == null ? "No select library." : ex.Message);
 
             }
         }
@@ -1618,7 +1618,10 @@ namespace DrateVan.PhonTunes
             // The search box and the keyword are cleared whenever the tree selection changes, so a
             // search does not carry over to another library.
             SearchTextBox.Text = string.Empty;
-            _viewModel.DeviceViewModel.SelectedLibrary.SearchKeyword = string.Empty;
+            if (_viewModel.DeviceViewModel.SelectedLibrary != null)
+            {
+                _viewModel.DeviceViewModel.SelectedLibrary.SearchKeyword = string.Empty;
+            }
         }
 
         private void OnAddingMusicToLocalFolderLibrary(object sender, EventArgs e)

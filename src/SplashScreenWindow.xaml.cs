@@ -52,9 +52,9 @@ namespace DrateVan.PhonTunes
 
         private void ComputerDevice_ReadyToShow(object sender, EventArgs args)
         {
-            // Later ready events are ignored once a main window is registered, so only one
-            // MainViewWindow is created.
-            if ((Application.Current as App).ApplicationMainWindow == null)
+            // Later ready events are ignored once a main window is created, even before it is
+            // registered, so only one MainViewWindow is created.
+            if (_mainViewWindow == null)
             {
                 this.InitMainViewWindow();
             }

@@ -39,6 +39,8 @@ namespace DrateVan.PhonTunes
             // This one progress page is reused for the first start and for every retry.
             _progressUserControl = new UserControls.TransferProgressUserControl(_viewModel);
             _viewModel.TransferCompleted += _viewModel_TransferCompleted;
+            // A closed window no longer handles completions of a view model used again later.
+            this.Closed += (s, e) => _viewModel.TransferCompleted -= _viewModel_TransferCompleted;
 
             _eventRetry += OnUserRetry;
 

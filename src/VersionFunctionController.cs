@@ -234,9 +234,7 @@ namespace DrateVan.PhonTunes
             if (CheckUpdateEnded != null)
             {
                 EventHandler<CheckUpdateEventArgs> handler = CheckUpdateEnded;
-                // CheckUpdateSucceed and HasNewVersion are never reset before a new check, so
-                // after one successful check that found an update, later successful checks still
-                // report HasUpdate.
+                // Each check sets CheckUpdateSucceed, and each successful one HasNewVersion, anew.
                 if (_versionInfo.CheckUpdateSucceed)
                 {
                     if (_versionInfo.HasNewVersion)
@@ -464,6 +462,7 @@ namespace DrateVan.PhonTunes
 
                     UILogicFunctionsMapping.PhoneTunesGetCurrenVerison(pVerInfo);
                     System.Runtime.InteropServices.Marshal.PtrToStructure(pVerInfo, verInfo);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(pVerInfo);
                     // A registration state of zero means the application is registered and is
                     // treated as purchased.
                     uint retRegisterState = UILogicFunctionsMapping.RegistIsRegist();
@@ -715,11 +714,16 @@ namespace DrateVan.PhonTunes
                         LatestVersion = verInfo.wzVersion;
                         LatestVersionUrl = verInfo.wzUpdateUrl;
                     }
+                    else
+                    {
+                        HasNewVersion = false;
+                    }
                 }
                 else
                 {
                     CheckUpdateSucceed = false;
                 }
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(pVerInfo);
             }
 
             /// <summary>

@@ -27,7 +27,7 @@ namespace DrateVan.PhonTunes.Common
                     {
                         return true;
                     }
-                    else
+                    else if (view.SelectedItems.Count > 0)
                     {
                         return null;
                     }

@@ -92,9 +92,7 @@ namespace DrateVan.PhonTunes.Common
                 }
             }
 
-            // With no mobile device selected, this block is skipped. An empty selection still
-            // warns, but otherwise dataLoaded stays false and the method returns false without a
-            // message.
+            // With no mobile device selected, there is no target library to transfer to.
             if (viewModel.CurrentSelectedMobileDevice != null)
             {
                 // An unprepared device is reported as still refreshing, and its library is not
@@ -121,7 +119,13 @@ namespace DrateVan.PhonTunes.Common
                     return false;
                 }
             }
-
+            else
+            {
+                ((App)Application.Current).
+                NotifyUserWithErrorMessage(App.GetResourceForKey("Error_Invalid_Transfer_Target"),
+                                           MessageType.Warning, App.GetResourceForKey("Title_To_Device"));
+                return false;
+            }
 
             if (!musicValid)
             {

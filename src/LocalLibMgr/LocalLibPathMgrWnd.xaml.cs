@@ -133,10 +133,12 @@ namespace DrateVan.PhonTunes.LocalLibMgr
         private void DeletePath()
         {
             LocalLibPathItemBind sel = listPaths.SelectedItem as LocalLibPathItemBind;
-            // OS-type paths cannot be deleted.
+            // OS-type paths cannot be deleted. A path added in this window is not in the library
+            // yet, so only its row goes.
             if (sel != null && sel._item.iType != (uint)LocalLibPathTyp.eLocalLibPathOS && sel.IsPathItem)
             {
-                _deleteItem.AddPathItem(sel._item);
+                if (!sel.bNew)
+                    _deleteItem.AddPathItem(sel._item);
                 _localLibItems.DeletePathItem(sel._item.id, sel.bNew);
             }
         }

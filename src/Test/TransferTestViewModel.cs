@@ -29,7 +29,7 @@ namespace DrateVan.PhonTunes.Test
         private string _statistic;
 
         private string _sourceStatus;
-        private bool _canStart = true;
+        private bool _canStart = false;
 
         /// <summary>
         /// The source device must already have a selected library; its selected playlist may be
@@ -109,8 +109,8 @@ namespace DrateVan.PhonTunes.Test
         }
 
         /// <summary>
-        /// Rejects a target playlist equal to the source playlist; when the source has no playlist
-        /// selected, any target, even null, re-enables the button.
+        /// Rejects a target playlist equal to the source playlist; otherwise the button is enabled
+        /// only while a target library and playlist are chosen.
         /// </summary>
         private void OnSelectedPlaylistChanged()
         {
@@ -121,9 +121,9 @@ namespace DrateVan.PhonTunes.Test
                     CanStart = false;
                     return;
                 }
-            // Clearing the playlist through the library or device cascade also lands here and sets
-            // CanStart to true with no playlist chosen.
-            CanStart = true;
+            // Clearing the playlist through the library or device cascade also lands here and
+            // disables the button until a playlist is chosen again.
+            CanStart = SelectedLibrary != null && SelectedPlaylist != null;
         }
     }
 }

@@ -67,12 +67,15 @@ namespace DrateVan.PhonTunes.Test
                 _viewModel.SimulatedDeviceInfo = _transferViewModel.DestinationLibrary!=null ? "Simulate succeed" : "Simulate failed";
                 _viewModel.CanStart = _transferViewModel.DestinationLibrary != null;
             }
+            fBrowserDialog.Dispose();
         }
 
         private void StartTransferButton_Click(object sender, RoutedEventArgs e)
         {
-            // A handler is added on every click, so a second transfer raises the completion
-            // message once per earlier click.
+            // The handler is removed before it is added, so each transfer shows one completion
+            // message.
+            _transferViewModel.TransferCompleted -=
+                new EventHandler<TransferCompletedEventArgs>(_transferViewModel_TransferCompleted);
             _transferViewModel.TransferCompleted +=
                 new EventHandler<TransferCompletedEventArgs>(_transferViewModel_TransferCompleted);
 
@@ -137,9 +140,7 @@ namespace DrateVan.PhonTunes.Test
             get { return _selectedFolderPath; }
             set
             {
-                // The change notice uses the name "DestinationFolderPath", not this property's
-                // name, so a binding to SelectedFolderPath is not told of changes.
-                if (SetProperty(ref _selectedFolderPath, value, "DestinationFolderPath"))
+                if (SetProperty(ref _selectedFolderPath, value, "SelectedFolderPath"))
                 {
                     OnSelectedFolderChanged();
                 }

@@ -79,15 +79,15 @@ namespace DrateVan.PhonTunes.UserControls
         #region event handlers
 
         /// <summary>
-        /// Opens the playlist view for the clicked playlist or library. A playlist click keeps the
-        /// current library when one is set, even if the playlist belongs to another library.
+        /// Opens the playlist view for the clicked playlist or library. A playlist click selects
+        /// the library the playlist belongs to when the current one does not hold it.
         /// </summary>
         private void ViewDetailButton_Click(object sender, RoutedEventArgs e)
         {
             if ((sender as FrameworkElement).DataContext is PlayListDataModel)
             {
                 PlayListDataModel selectedPlaylist = (sender as FrameworkElement).DataContext as PlayListDataModel;
-                if (_viewModel.SelectedLibrary == null)
+                if (_viewModel.SelectedLibrary == null || !_viewModel.SelectedLibrary.PlaylistsViewModel.Contains(selectedPlaylist))
                 {
                     foreach (var library in _viewModel.LibrariesViewModel)
                     {
@@ -355,7 +355,7 @@ namespace DrateVan.PhonTunes.UserControls
             if ((sender as FrameworkElement).DataContext is PlayListDataModel)
             {
                 PlayListDataModel selectedPlaylist = (sender as FrameworkElement).DataContext as PlayListDataModel;
-                if (_viewModel.SelectedLibrary == null)
+                if (_viewModel.SelectedLibrary == null || !_viewModel.SelectedLibrary.PlaylistsViewModel.Contains(selectedPlaylist))
                 {
                     foreach (var library in _viewModel.LibrariesViewModel)
                     {

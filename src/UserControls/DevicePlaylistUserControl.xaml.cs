@@ -41,8 +41,8 @@ namespace DrateVan.PhonTunes.UserControls
             if (_viewModel.SelectedPlaylist != null)
             {
                 _selectedPlaylist = _viewModel.SelectedPlaylist;
-                // Subscribed only when a playlist was selected, so _selectedPlaylist is never null
-                // inside the handler. Each call adds another subscription and none is removed.
+                // Subscribed only when a playlist was selected; once that playlist is gone the
+                // handler does nothing. Each call adds another subscription and none is removed.
                 _viewModel.LibraryPlaylistsLoaded += _viewModel_LibraryPlaylistsLoaded;
             }
             this.DataContext = viewModel;
@@ -59,7 +59,10 @@ namespace DrateVan.PhonTunes.UserControls
         private void _viewModel_LibraryPlaylistsLoaded(object sender, EventArgs e)
         {
             // After a reload the playlist objects are new instances, so the selection is found
-            // again by Id; if the playlist no longer exists SelectedPlaylist becomes null.
+            // again by Id; if the playlist no longer exists SelectedPlaylist becomes null, and
+            // later reloads leave the selection alone.
+            if (_selectedPlaylist == null)
+                return;
             _viewModel.SelectedPlaylist = _viewModel.PlaylistsViewModel.FirstOrDefault(p => p.Id == _selectedPlaylist.Id);
             _selectedPlaylist = _viewModel.SelectedPlaylist;
         }

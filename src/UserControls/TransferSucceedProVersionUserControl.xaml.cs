@@ -22,12 +22,12 @@ namespace DrateVan.PhonTunes.UserControls
 		}
 
 		/// <summary>
-		/// Opens Explorer with the target device's Name as its argument. This requires TargetDevice
-		/// to be set.
+		/// Opens Explorer with the target device's Name, quoted, as its one argument. This requires
+		/// TargetDevice to be set.
 		/// </summary>
 		private void Hyperlink_Click(object sender, RoutedEventArgs e)
 		{
-			ProcessStartInfo psInfo = new ProcessStartInfo("explorer.exe", (this.DataContext as ViewModel.TransferDialogViewModel).TargetDevice.Name);
+			ProcessStartInfo psInfo = new ProcessStartInfo("explorer.exe", string.Format("\"{0}\"", (this.DataContext as ViewModel.TransferDialogViewModel).TargetDevice.Name));
 			Process.Start(psInfo);
 		}
 
