@@ -147,11 +147,14 @@ namespace DrateVan.PhonTunes
             }
             else
             {
-                foreach (var item in _downloadInfoList)
+                lock (_downloadInfoList)
                 {
-                    XElement tracks = doc.Element("DownloadCaches");
-                    if (tracks != null)
-                        tracks.Add(item.SaveToXElement());
+                    foreach (var item in _downloadInfoList)
+                    {
+                        XElement tracks = doc.Element("DownloadCaches");
+                        if (tracks != null)
+                            tracks.Add(item.SaveToXElement());
+                    }
                 }
             }
             // Reading DownloadFilePath here may create the download folder as a side effect.
@@ -390,7 +393,7 @@ namespace DrateVan.PhonTunes
                 DownloadFilePath = item.FileName,
                 OriginalSite = item.OriginalSite,
                 Name = GetFileDisplayName(item.FileName),
-                TaskStatus = ViewModel.TaskStatus.Undownloaded,
+                TaskStatus = ViewModel.TaskStatus.Downloaded,
                 DownloadStatus = ViewModel.DownloadStatus.Downloaded,
                 FileSize = GetFileSize(item.FileName)
             };

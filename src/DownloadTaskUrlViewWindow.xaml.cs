@@ -49,7 +49,8 @@ namespace DrateVan.PhonTunes
         /// <summary>
         /// The overlay stays visible until every task has finished getting its length. The first
         /// call builds the collection without duplicates; later calls add only items not already
-        /// present, using the task's Equals.
+        /// present, using the task's Equals. When no task is getting its length after a call, the
+        /// overlay hides at once.
         /// </summary>
         public void AppendTasks(IEnumerable<MusicDownloadViewModel> tasks)
         {
@@ -79,6 +80,7 @@ namespace DrateVan.PhonTunes
                     }
                 }
             }
+            SetAnalyzingCanvasVisibility();
         }
  
         /// <summary>

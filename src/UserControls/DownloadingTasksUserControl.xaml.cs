@@ -54,12 +54,12 @@ namespace DrateVan.PhonTunes.UserControls
 
 		private void DownloadQueue_MusicDownloaded(object sender, MusicDownloadFinishedEventArgs e)
 		{
-			// Only tasks held in this view trigger a refresh and a count change.
-			if (_tasksView.Contains(e.DownloadedMusic))
+			// The download-finished event may come from a worker thread, so the view check, filter,
+			// refresh and button update are marshalled to the UI thread.
+			this.Dispatcher.BeginInvoke((Action)(()=>
 			{
-				// The download-finished event may come from a worker thread, so the view filter,
-				// refresh and button update are marshalled to the UI thread.
-				this.Dispatcher.BeginInvoke((Action)(()=>
+				// Only tasks held in this view trigger a refresh and a count change.
+				if (_tasksView.Contains(e.DownloadedMusic))
 				{
 					// Reapplying the filter and refreshing hides the finished task, since DoSearch
 					// rejects Downloaded items.
@@ -70,8 +70,8 @@ namespace DrateVan.PhonTunes.UserControls
 					{
 						ItemCountShouldChanged(this, new EventArgs());
 					}
-				}));
-			}
+				}
+			}));
 		}
 
 		/// <summary>
@@ -211,7 +211,7 @@ namespace DrateVan.PhonTunes.UserControls
 
 		private void DownloadingTasksListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (DownloadingTasksListView.SelectedItems.Count == DownloadingTasksListView.Items.Count)
+			if (DownloadingTasksListView.SelectedItems.Count > 0 && DownloadingTasksListView.SelectedItems.Count == DownloadingTasksListView.Items.Count)
 			{
 				// Detaching the handler before setting IsChecked stops the header checkbox from
 				// calling SelectAll again while the selection is already complete; it is
@@ -282,8 +282,8 @@ namespace DrateVan.PhonTunes.UserControls
 				{
 					shouldStartAllButtonEnabled = true;
 				}
-				if (model.DownloadStatus == DownloadStatus.Await ||
-					model.DownloadStatus == DownloadStatus.Downloading)
+				if (model.DownloadStatus == DownloadStatus.Await || model.DownloadStatus == DownloadStatus.NotStarted ||
+					model.DownloadStatus == DownloadStatus.Downloading || model.DownloadStatus == DownloadStatus.Connecting)
 				{
 					shouldPausedAllButtonEnabled = true;
 				}

@@ -28,7 +28,7 @@ namespace DrateVan.PhonTunes.ViewModel
         /// </summary>
         public override int GetHashCode()
         {
-            return StringComparer.OrdinalIgnoreCase.GetHashCode(DownloadFilePath) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(Url);
+            return (DownloadFilePath == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(DownloadFilePath)) ^ base.GetHashCode();
         }
     }
 }

@@ -22,12 +22,11 @@ namespace DrateVan.PhonTunes.ViewModel
         }
 
         /// <summary>
-        /// The hash is the object's own hash, not one derived from Url, so tasks with matching URLs
-        /// may land in different buckets of hashed collections.
+        /// The hash is derived from Url ignoring case, so tasks with matching URLs hash alike.
         /// </summary>
         public int GetHashCode(MusicDownloadViewModel obj)
         {
-            return obj.GetHashCode();
+            return obj.Url == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Url);
         }
     }
 }

@@ -120,9 +120,9 @@ namespace DrateVan.PhonTunes.ViewModel
                 _urlQueue = new Queue<MusicDownloadViewModel>();
             }
 
-            if (!_urlQueue.Contains(musicToDownload))
+            lock (_urlQueue)
             {
-                lock (_urlQueue)
+                if (!_urlQueue.Contains(musicToDownload))
                 {
                     _urlQueue.Enqueue(musicToDownload);
                 }
@@ -136,7 +136,10 @@ namespace DrateVan.PhonTunes.ViewModel
 
         public void CancellAll()
         {
-            _downloadWorker.CancelAsync();
+            if (_downloadWorker != null)
+            {
+                _downloadWorker.CancelAsync();
+            }
         }
 
         /// <summary>
@@ -202,8 +205,9 @@ namespace DrateVan.PhonTunes.ViewModel
                         // rather than exiting.
                         if (musicToDownload != null && !musicToDownload.IsRemovedFromQueue)
                         {
-                            // A resumed task already carries the handlers from its first start, so
-                            // they are removed before re-adding to avoid each event firing twice.
+                            // A resumed or retried task already carries the handlers from its first
+                            // start, so they are removed before re-adding to avoid each event firing
+                            // twice.
                             if (musicToDownload.DownloadStatus == DownloadStatus.Resuming)
                             {
                                 musicToDownload.DownloadCancelling -= new EventHandler(musicToDownload_DownloadCancelling);
@@ -221,6 +225,11 @@ namespace DrateVan.PhonTunes.ViewModel
                             }
                             else if (musicToDownload.DownloadStatus == DownloadStatus.Await)
                             {
+                                musicToDownload.DownloadCancelling -= new EventHandler(musicToDownload_DownloadCancelling);
+                                musicToDownload.DownloadFinished -= new EventHandler(musicToDownload_DownloadFinished);
+                                musicToDownload.DownloadResuming -= new EventHandler(musicToDownload_DownloadResuming);
+                                musicToDownload.DownloadSuspended -= new EventHandler(musicToDownload_DownloadSuspended);
+
                                 musicToDownload.DownloadCancelling += new EventHandler(musicToDownload_DownloadCancelling);
                                 musicToDownload.DownloadFinished += new EventHandler(musicToDownload_DownloadFinished);
                                 musicToDownload.DownloadResuming += new EventHandler(musicToDownload_DownloadResuming);
@@ -308,8 +317,12 @@ namespace DrateVan.PhonTunes.ViewModel
                 {
                     _currentDownloadingList.Remove(viewModel);
                 }
-                // A paused task frees a slot, so the worker is released to start another.
-                _waitHandle.Set();
+                // A paused task frees a slot, so the worker, while it runs, is released to start
+                // another; after the worker ends, _waitHandle is null.
+                if (_waitHandle != null)
+                {
+                    _waitHandle.Set();
+                }
                 OnPropertyChanged("CanStart");
             }
         }
@@ -325,9 +338,12 @@ namespace DrateVan.PhonTunes.ViewModel
             if (musicDownloaded != null)
             {
                 // Already waiting in the queue, so it is not enqueued a second time.
-                if (_urlQueue.Contains(musicDownloaded))
+                lock (_urlQueue)
                 {
-                    return;
+                    if (_urlQueue.Contains(musicDownloaded))
+                    {
+                        return;
+                    }
                 }
                 if (_urlQueue != null)
                 {

@@ -127,7 +127,7 @@ namespace DrateVan.PhonTunes.ViewModel
             MusicDownloadViewModel model = new MusicDownloadViewModel
             {
                 Name = GetFileNameFromUrl(fileUrl),
-                OriginalSite = _webBrowser.Url.AbsoluteUri.Replace(_webBrowser.Url.AbsolutePath, string.Empty),
+                OriginalSite = _webBrowser.Url.GetLeftPart(UriPartial.Authority),
                 TaskStatus = DownloadInfoCache.GetCache().GetTaskStatus(fileUrl)
             };
             // Any URL starting with "http" in any case counts as absolute, which covers https too.
@@ -372,9 +372,10 @@ namespace DrateVan.PhonTunes.ViewModel
 
         public void StopNavigating()
         {
-            // Only sets a flag; the page currently loading is not stopped, only navigations that
-            // begin afterwards are cancelled.
-            this._cancelRequested = true;
+            // Only sets a flag, and only while a page is loading, whose DocumentCompleted clears it;
+            // the page currently loading is not stopped, only navigations that begin afterwards are
+            // cancelled.
+            this._cancelRequested = _webBrowser.IsBusy;
         }
 
         public void GoHome()
@@ -423,7 +424,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 MusicDownloadViewModel model = new MusicDownloadViewModel
                 {
                     Name = GetFileNameFromUrl(url),
-                    OriginalSite = _webBrowser.Url.AbsoluteUri.Replace(_webBrowser.Url.AbsolutePath, string.Empty),
+                    OriginalSite = _webBrowser.Url.GetLeftPart(UriPartial.Authority),
                     TaskStatus = DownloadInfoCache.GetCache().GetTaskStatus(url)
                 };
                 if (url.ToLower().StartsWith("http"))
@@ -480,9 +481,9 @@ namespace DrateVan.PhonTunes.ViewModel
             MusicDownloadQueue model = new MusicDownloadQueue();
             foreach (var url in this.FileUrls)
             {
-                // Unlike GetTasks, these entries keep the raw href as Url even when it is
-                // relative, and have no cached status.
-                model.UrlsViewModel.Add(new MusicDownloadViewModel { Url = url, Name = GetFileNameFromUrl(url), OriginalSite = _webBrowser.Url.AbsoluteUri.Replace(_webBrowser.Url.AbsolutePath, string.Empty) });
+                // A relative href is resolved against the page as in GetTasks; unlike there, these
+                // entries have no cached status.
+                model.UrlsViewModel.Add(new MusicDownloadViewModel { Url = new Uri(_webBrowser.Url, url).AbsoluteUri, Name = GetFileNameFromUrl(url), OriginalSite = _webBrowser.Url.GetLeftPart(UriPartial.Authority) });
             }
             model.GetAllFilesLength();
             return model;

@@ -69,6 +69,34 @@ namespace DrateVan.PhonTunes.Tests
         }
 
         [Fact]
+        public void TasksPauseAfterTheQueueIsCancelled()
+        {
+            new MusicDownloadQueue().CancellAll();
+            MusicDownloadViewModel task = PausedTask("cancel.mp3", 10);
+            MusicDownloadQueue queue = Resume(task);
+            WaitUntil(() => task.IsDownloading);
+            queue.CancellAll();
+            WaitUntil(() => !queue.IsDownloading);
+
+            task.OnUserPausingDownloading();
+            Assert.Equal(DownloadStatus.Suspended, task.DownloadStatus);
+        }
+
+        [Fact]
+        public void EqualTasksHashAlike()
+        {
+            DownloadedTaskViewModel[] tasks =
+            {
+                new DownloadedTaskViewModel { Url = _site.Address + "a.mp3", DownloadFilePath = "a.mp3" },
+                new DownloadedTaskViewModel { Url = _site.Address + "A.mp3", DownloadFilePath = "a (1).mp3" },
+                new DownloadedTaskViewModel { Url = _site.Address + "b.mp3" }
+            };
+
+            Assert.Equal(2, tasks.Distinct(new MusicDownloadEqualityComparer()).Count());
+            Assert.Equal(3, tasks.Distinct().Count());
+        }
+
+        [Fact]
         public void FoundMusicGetsItsLengthFromTheSite()
         {
             MusicDownloadViewModel found = new MusicDownloadViewModel { Url = _site.Address + "found.mp3", Name = "found.mp3" };
@@ -143,7 +171,7 @@ namespace DrateVan.PhonTunes.Tests
         /// <summary>
         /// What the Start button does with paused tasks.
         /// </summary>
-        private static void Resume(params MusicDownloadViewModel[] tasks)
+        private static MusicDownloadQueue Resume(params MusicDownloadViewModel[] tasks)
         {
             MusicDownloadQueue queue = new MusicDownloadQueue();
             foreach (MusicDownloadViewModel task in tasks)
@@ -157,6 +185,7 @@ namespace DrateVan.PhonTunes.Tests
             Thread starter = new Thread(queue.StartDownloadingFiles);
             starter.Start();
             starter.Join();
+            return queue;
         }
 
         private static void WaitUntil(Func<bool> condition)
