@@ -205,35 +205,15 @@ namespace DrateVan.PhonTunes.ViewModel
                         // rather than exiting.
                         if (musicToDownload != null && !musicToDownload.IsRemovedFromQueue)
                         {
-                            // A resumed or retried task already carries the handlers from its first
-                            // start, so they are removed before re-adding to avoid each event firing
-                            // twice.
                             if (musicToDownload.DownloadStatus == DownloadStatus.Resuming)
                             {
-                                musicToDownload.DownloadCancelling -= new EventHandler(musicToDownload_DownloadCancelling);
-                                musicToDownload.DownloadFinished -= new EventHandler(musicToDownload_DownloadFinished);
-                                musicToDownload.DownloadResuming -= new EventHandler(musicToDownload_DownloadResuming);
-                                musicToDownload.DownloadSuspended -= new EventHandler(musicToDownload_DownloadSuspended);
-
-                                musicToDownload.DownloadCancelling += new EventHandler(musicToDownload_DownloadCancelling);
-                                musicToDownload.DownloadFinished += new EventHandler(musicToDownload_DownloadFinished);
-                                musicToDownload.DownloadResuming += new EventHandler(musicToDownload_DownloadResuming);
-                                musicToDownload.DownloadSuspended += new EventHandler(musicToDownload_DownloadSuspended);
-
+                                AttachDownloadHandlers(musicToDownload);
                                 musicToDownload.ResumeDownloading();
                                 DownloadHint = string.Format("Resuming downloading, file name {0}", musicToDownload.Name);
                             }
                             else if (musicToDownload.DownloadStatus == DownloadStatus.Await)
                             {
-                                musicToDownload.DownloadCancelling -= new EventHandler(musicToDownload_DownloadCancelling);
-                                musicToDownload.DownloadFinished -= new EventHandler(musicToDownload_DownloadFinished);
-                                musicToDownload.DownloadResuming -= new EventHandler(musicToDownload_DownloadResuming);
-                                musicToDownload.DownloadSuspended -= new EventHandler(musicToDownload_DownloadSuspended);
-
-                                musicToDownload.DownloadCancelling += new EventHandler(musicToDownload_DownloadCancelling);
-                                musicToDownload.DownloadFinished += new EventHandler(musicToDownload_DownloadFinished);
-                                musicToDownload.DownloadResuming += new EventHandler(musicToDownload_DownloadResuming);
-                                musicToDownload.DownloadSuspended += new EventHandler(musicToDownload_DownloadSuspended);
+                                AttachDownloadHandlers(musicToDownload);
                                 musicToDownload.DownloadFilePath = GetUniqueName(UtilityHelper.GetValidFileName(musicToDownload.Name));
                                 musicToDownload.StartDownloading();
                                 DownloadHint = string.Format("Starting new download, file name {0}", musicToDownload.Name);
@@ -328,6 +308,23 @@ namespace DrateVan.PhonTunes.ViewModel
         }
 
         /// <summary>
+        /// A resumed or retried task already carries the handlers from its first start, so they
+        /// are removed before re-adding to avoid each event firing twice.
+        /// </summary>
+        private void AttachDownloadHandlers(MusicDownloadViewModel musicToDownload)
+        {
+            musicToDownload.DownloadCancelling -= new EventHandler(musicToDownload_DownloadCancelling);
+            musicToDownload.DownloadFinished -= new EventHandler(musicToDownload_DownloadFinished);
+            musicToDownload.DownloadResuming -= new EventHandler(musicToDownload_DownloadResuming);
+            musicToDownload.DownloadSuspended -= new EventHandler(musicToDownload_DownloadSuspended);
+
+            musicToDownload.DownloadCancelling += new EventHandler(musicToDownload_DownloadCancelling);
+            musicToDownload.DownloadFinished += new EventHandler(musicToDownload_DownloadFinished);
+            musicToDownload.DownloadResuming += new EventHandler(musicToDownload_DownloadResuming);
+            musicToDownload.DownloadSuspended += new EventHandler(musicToDownload_DownloadSuspended);
+        }
+
+        /// <summary>
         /// Musics to download download resuming.
         /// </summary>
         /// <param name="sender">The sender.</param>
@@ -338,13 +335,6 @@ namespace DrateVan.PhonTunes.ViewModel
             if (musicDownloaded != null)
             {
                 // Already waiting in the queue, so it is not enqueued a second time.
-                lock (_urlQueue)
-                {
-                    if (_urlQueue.Contains(musicDownloaded))
-                    {
-                        return;
-                    }
-                }
                 if (_urlQueue != null)
                 {
                     lock (_urlQueue)
