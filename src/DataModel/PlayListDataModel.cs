@@ -93,7 +93,7 @@ namespace DrateVan.PhonTunes.DataModel
         }
 
         #region PlayListProperty
-        /// <label id="entity#playlist" action="PD#002">
+        /// <label id="entity#playlist">
         /// The id of the play list.
         /// </label>
         private ulong _playListId;
@@ -103,7 +103,7 @@ namespace DrateVan.PhonTunes.DataModel
             set { _playListId = value; }
         }
 
-        /// <label id="entity#playlist" action="PD#001">
+        /// <label id="entity#playlist">
         /// The type of the play list.
         /// </label>
         private PlayListType _playListType;
@@ -119,7 +119,7 @@ namespace DrateVan.PhonTunes.DataModel
             set { _TimeStamp = value; }
         }
 
-        /// <label id="entity#playlist" action="PD#003">
+        /// <label id="entity#playlist">
         /// The name of the play list
         /// </label>
         public string PlayListName
@@ -135,7 +135,7 @@ namespace DrateVan.PhonTunes.DataModel
             }
         }
 
-        /// <label id="entity#playlist" action="PD#004">
+        /// <label id="entity#playlist">
         /// Whether this is the Master Playlist.
         /// Master Playlist store all the music on device.
         /// </label>
@@ -146,7 +146,7 @@ namespace DrateVan.PhonTunes.DataModel
             set { _bIsMasterPlayList = value; }
         }
 
-        /// <label id="entity#playlist" action="PD#005">
+        /// <label id="entity#playlist">
         /// The total number of songs in the playlist
         /// </label>
         public uint Count
@@ -162,7 +162,7 @@ namespace DrateVan.PhonTunes.DataModel
             }
         }
 
-        /// <label id="entity#playlist" action="PD#006">
+        /// <label id="entity#playlist">
         /// Identify whether the Playlist is selected.
         /// When a Playlist is selected, this field is true,
         /// otherwise, this field is fault.
@@ -261,7 +261,7 @@ namespace DrateVan.PhonTunes.DataModel
             set { _index = value; }
         }
 
-        /// <label id="entity#playlist" action="PD#007">
+        /// <label id="entity#playlist">
         /// The songs in the playlist
         /// The UI code update the view and the filter and sort
         /// according to this field when it changed.
@@ -395,7 +395,7 @@ namespace DrateVan.PhonTunes.DataModel
                 return App.GetResourceForKey("Menu_Filter_All");
             }
         } 
-        /// <label id="entity#musictransfercontroller" action="MTC#014">
+        /// <label id="entity#musictransfercontroller">
         /// Set the sorting condition for the play list
         /// </label>
         public SortingCondition CurrentSortingCondition
@@ -454,7 +454,7 @@ namespace DrateVan.PhonTunes.DataModel
             }                
         }
 
-        /// <label id="entity#musictransfercontroller" action="MTC#016">
+        /// <label id="entity#musictransfercontroller">
         /// Set the filter condition
         /// </label>
         public MusicFilterCondition FilterCondition
@@ -722,7 +722,7 @@ namespace DrateVan.PhonTunes.DataModel
             NotifyPropertyChanged("SongsView");
         }
 
-        /// <label id="entity#musictransfercontroller" action="MTC#013">
+        /// <label id="entity#musictransfercontroller">
         /// This is the method which rename the play list
         /// </label>
         public uint Rename(string newName)
@@ -760,7 +760,7 @@ namespace DrateVan.PhonTunes.DataModel
             return result;
         }
 
-        /// <label id="entity#musictransfercontroller" action="MTC#018">
+        /// <label id="entity#musictransfercontroller">
         /// Delete a song from the play list.
         /// If it is master playlist, the file will be deleted.
         /// If it is the other play list, only the reference is deleted.
