@@ -145,28 +145,28 @@ namespace DrateVan.PhonTunes
         /// </summary>
         public void CacheMediaSong(LibraryType libType, MEDIASONG song)
         {
-            var temp = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
-            if (temp != null)
+            var libraryInfo = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
+            if (libraryInfo != null)
             {
-                temp.CacheMediaSong(song);
+                libraryInfo.CacheMediaSong(song);
             }
         }
 
         public void CacheMediaPlaylist(LibraryType libType, MEDIAPLAYLIST playlist)
         {
-             var temp = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
-             if (temp != null)
+             var libraryInfo = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
+             if (libraryInfo != null)
              {
-                 temp.CacheMediaPlaylist(playlist);
+                 libraryInfo.CacheMediaPlaylist(playlist);
              }
         }
 
         public void CacheMediaSongForPlaylist(LibraryType libType, ulong playlistId, ulong songId)
         {
-            var temp = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
-            if (temp != null)
+            var libraryInfo = this.LibrariesInfo.Values.FirstOrDefault(l => l.LibraryInfo.iLibType == libType);
+            if (libraryInfo != null)
             {
-                temp.CacheMediaSongForPlaylist(playlistId, songId);
+                libraryInfo.CacheMediaSongForPlaylist(playlistId, songId);
             }
         }      
     }
