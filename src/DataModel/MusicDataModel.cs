@@ -304,25 +304,25 @@ namespace DrateVan.PhonTunes.DataModel
                 // new list is built on every read.
                 if ( this.Owner.SelectedPlaylist != null )
                 {
-                    var mts = from p in this.Owner.PlaylistsViewModel
+                    var targets = from p in this.Owner.PlaylistsViewModel
                               where !object.Equals(this.Owner.SelectedPlaylist, p) && p.ListType == PlayListType.User
                               select p;
 
-                    if ( mts != null )
+                    if ( targets != null )
                     {
-                        return mts.ToList();
+                        return targets.ToList();
                     }
 
                     return null;
                 }
 
-                var mts2 = from p in this.Owner.PlaylistsViewModel
+                var userPlaylists = from p in this.Owner.PlaylistsViewModel
                            where p.ListType == PlayListType.User
                            select p;
 
-                if ( mts2 != null )
+                if ( userPlaylists != null )
                 {
-                    return mts2.ToList();
+                    return userPlaylists.ToList();
                 }
 
                 return null;
@@ -338,11 +338,11 @@ namespace DrateVan.PhonTunes.DataModel
                     return false;
                 }
 
-                var mts = from p in this.Owner.PlaylistsViewModel
+                var userPlaylists = from p in this.Owner.PlaylistsViewModel
                           where p.ListType == PlayListType.User
                           select p;
 
-                if ( mts != null )
+                if ( userPlaylists != null )
                 {
                     // A selected user playlist is itself among the user playlists, so at least one
                     // other is needed. A selected non-user playlist needs just one.
@@ -350,13 +350,13 @@ namespace DrateVan.PhonTunes.DataModel
                     {
                         if ( this.Owner.SelectedPlaylist.ListType == PlayListType.User )
                         {
-                            return mts.Count() > 1;
+                            return userPlaylists.Count() > 1;
                         }
 
-                        return mts.Count() > 0;
+                        return userPlaylists.Count() > 0;
                     }
 
-                    return mts.Count() > 0;
+                    return userPlaylists.Count() > 0;
                 }
 
                 return false;
