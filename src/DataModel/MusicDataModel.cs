@@ -133,7 +133,7 @@ namespace DrateVan.PhonTunes.DataModel
         {
             get
             {
-                return (float)this.Rating / 100.0f;
+                return this.Rating / 100.0f;
             }
             set
             {
