@@ -169,11 +169,11 @@ namespace DrateVan.PhonTunes.DataModel
             // UnselectAllMusic use it.
             List<PlayListDataModel> loadedPlaylists = new List<PlayListDataModel>();
 
-            List<PlayListDataModel> playsListInLib = _controller.LoadLibraryPlaylists(DeviceId, LibraryType);
+            List<PlayListDataModel> playlistsInLib = _controller.LoadLibraryPlaylists(DeviceId, LibraryType);
 
-            if (playsListInLib != null)
+            if (playlistsInLib != null)
             {
-                foreach (PlayListDataModel playlist in playsListInLib)
+                foreach (PlayListDataModel playlist in playlistsInLib)
                 {
                     var songsInPlaylist = _controller.GetLibraryPlaylistMediaSongs(DeviceId, LibraryType, playlist.Id, playlist.IndexOfDevicePlayList);
 
@@ -227,9 +227,9 @@ namespace DrateVan.PhonTunes.DataModel
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += (d, e) =>
                 {
-                    var releaseCode = _controller.RefreshLibrary(DeviceId, LibraryType);
+                    var resultCode = _controller.RefreshLibrary(DeviceId, LibraryType);
                     IsRefreshing = true;
-                    if (releaseCode == 0)
+                    if (resultCode == 0)
                     {
                         StartLoadLibraryMusic();
                     }
