@@ -144,8 +144,8 @@ namespace DrateVan.PhonTunes.DataModel
             // lists are added. Lists are sorted by ListType before they are added.
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                List<PlayListDataModel> songsQuery = new List<PlayListDataModel>(rawPlayList.OrderBy(p => p.ListType));
-                foreach (PlayListDataModel playlist in songsQuery)
+                List<PlayListDataModel> sortedPlaylists = new List<PlayListDataModel>(rawPlayList.OrderBy(p => p.ListType));
+                foreach (PlayListDataModel playlist in sortedPlaylists)
                 {
                     MusicList.Add(playlist);
                 }
