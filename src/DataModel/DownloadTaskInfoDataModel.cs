@@ -22,8 +22,7 @@ namespace DrateVan.PhonTunes.DataModel
         {
             get
             {
-                string name = string.Format("Name: {0}", _taskViewModel.Name);
-                return name;
+                return string.Format("Name: {0}", _taskViewModel.Name);
             }
         }
 
@@ -31,8 +30,7 @@ namespace DrateVan.PhonTunes.DataModel
         {
             get
             {
-                string format = string.Format("Format: {0}", _taskViewModel.Format);
-                return format;
+                return string.Format("Format: {0}", _taskViewModel.Format);
             }
         }
 
@@ -40,8 +38,7 @@ namespace DrateVan.PhonTunes.DataModel
         {
             get
             {
-                string size = string.Format("Size: {0}", _taskViewModel.DisplayFileSize);
-                return size;
+                return string.Format("Size: {0}", _taskViewModel.DisplayFileSize);
             }
         }
 
