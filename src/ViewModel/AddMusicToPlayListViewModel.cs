@@ -80,7 +80,7 @@ namespace DrateVan.PhonTunes.ViewModel
             Executing = false;
             // The unboxing cast requires e.Result to be a uint, as set by
             // ExecuteManagementCommand.
-            if ((uint)e.Result == Convert.ToUInt32("0"))
+            if ((uint)e.Result == 0)
             {
                 ExecuteResult = true;
                 ResultMessage = "Add music to playlist succeeed.";

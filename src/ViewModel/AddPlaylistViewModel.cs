@@ -35,7 +35,7 @@ namespace DrateVan.PhonTunes.ViewModel
 		{
 			this._deviceId = deviceId;
 			this._libType = libType;
-			WindowTitle = (string)App.GetResourceForKey("Title_Create_Playlist");
+			WindowTitle = App.GetResourceForKey("Title_Create_Playlist");
 		}
 
 		public string PlaylistName

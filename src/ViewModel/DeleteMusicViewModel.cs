@@ -75,17 +75,17 @@ namespace DrateVan.PhonTunes.ViewModel
 
 			if (isDeletingList)
 			{
-				WindowTitle = (string)App.GetResourceForKey("Title_Delete_Playlist");
+				WindowTitle = App.GetResourceForKey("Title_Delete_Playlist");
 			}
 			else
 			{
-				WindowTitle = (string)App.GetResourceForKey("Title_Delete_Music");
+				WindowTitle = App.GetResourceForKey("Title_Delete_Music");
 			}
 		}
 
 		protected override void ExecuteManagementCommand(object sender, DoWorkEventArgs e)
 		{
-			this.ExecutingMessage = (string)App.GetResourceForKey("Management_Deleting");
+			this.ExecutingMessage = App.GetResourceForKey("Management_Deleting");
 			List<MusicDataModel> musicToDelete = new List<MusicDataModel>();
 			List<MusicDataModel> deletedMusics = new List<MusicDataModel>();
 
@@ -115,7 +115,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			{
 				// Deleting a whole list takes every song, not just the selected ones, and requires
 				// _selectedPlaylist to be non-null.
-				musicToDelete.AddRange(_selectedPlaylist.Songs.Select<MusicDataModel, MusicDataModel>((song) => song));
+				musicToDelete.AddRange(_selectedPlaylist.Songs);
 			}
 
 			_totalFilesToDelete = musicToDelete.Count;
@@ -208,24 +208,24 @@ namespace DrateVan.PhonTunes.ViewModel
 			if (e.Cancelled)
 			{
 				this.ExecuteResult = false;
-				this.ResultMessage = string.Format((string)App.GetResourceForKey("Management_Deleting_Cancelled"), _totalFilesToDelete - _currentDeleteFileCount);
+				this.ResultMessage = string.Format(App.GetResourceForKey("Management_Deleting_Cancelled"), _totalFilesToDelete - _currentDeleteFileCount);
 			}
 			else if (e.Result != null)
 			{
 				if ((bool)e.Result)
 				{
 					this.ExecuteResult = true;
-					this.ResultMessage = (string)App.GetResourceForKey("Management_Deleting_Succeed");
+					this.ResultMessage = App.GetResourceForKey("Management_Deleting_Succeed");
 				}
 				else
 				{
 					this.ExecuteResult = false;
-					this.ResultMessage = (string)App.GetResourceForKey("Management_Deleting_Failed");
+					this.ResultMessage = App.GetResourceForKey("Management_Deleting_Failed");
 				}
 			}
 			// This reuses the CurrentAction created in StartExecutingCore, switching the Cancel
 			// button to Ok.
-			this.CurrentAction.ActionName = (string)App.GetResourceForKey("ActionButton_Ok");
+			this.CurrentAction.ActionName = App.GetResourceForKey("ActionButton_Ok");
 			this.CurrentAction.ActionType = ActionType.Ok;
 			this.CurrentAction.ActionAllowed = true;
 
@@ -236,7 +236,7 @@ namespace DrateVan.PhonTunes.ViewModel
 		{
 			this.Executing = true;
 			this.CurrentAction = new CurrentAction();
-			this.CurrentAction.ActionName = (string)App.GetResourceForKey("ActionButton_Cancel");
+			this.CurrentAction.ActionName = App.GetResourceForKey("ActionButton_Cancel");
 			this.CurrentAction.ActionType = ActionType.Cancel;
 			this.CurrentAction.ActionAllowed = true;
 
@@ -256,7 +256,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			if (this.ExecuteBackgroundWorker.IsBusy)
 			{
 				this.ExecuteBackgroundWorker.CancelAsync();
-				this.ExecutingMessage = (string)App.GetResourceForKey("Management_Deleting_Cancelling");
+				this.ExecutingMessage = App.GetResourceForKey("Management_Deleting_Cancelling");
 				this.CurrentAction.ActionAllowed = false;
 			}
 		}

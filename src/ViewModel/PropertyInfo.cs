@@ -24,7 +24,7 @@ namespace DrateVan.PhonTunes.ViewModel
         public string FileType { get; set; }
         public float DisplayRating
         {
-            get { return (float)_displayRating; }
+            get { return _displayRating; }
             set { SetProperty(ref _displayRating, value, "DisplayRating"); }
         }
 
