@@ -68,8 +68,7 @@ namespace DrateVan.PhonTunes.ViewModel
         protected override void ExecuteManagementCommand(object sender, DoWorkEventArgs e)
         {
             ExecutingMessage = "Adding music to playlist...";
-            uint result = 0;
-            result = _controller.AddMusicToPlayListInLibrary(_deviceId,
+            uint result = _controller.AddMusicToPlayListInLibrary(_deviceId,
                 _libDataModel.LibraryType,
                 _playlistId, _selectedSongs);
             e.Result = result;

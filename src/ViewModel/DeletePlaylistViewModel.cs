@@ -49,8 +49,7 @@ namespace DrateVan.PhonTunes.ViewModel
             // Runs on the background thread, so this change notification is raised from that
             // thread.
             ExecutingMessage = App.GetResourceForKey("Management_Deleting");
-            uint returnResult = _playlist.Delete();
-            e.Result = returnResult;
+            e.Result = _playlist.Delete();
         }
     }
 }

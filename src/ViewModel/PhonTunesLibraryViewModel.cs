@@ -525,8 +525,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 else
                 {
                     string sizeUnit = string.Empty;
-                    double displayValue = 0d;
-                    displayValue = UtilityHelper.CalculateFileSizeAndUnit(_totalSelectionSizeInLibrary, ref sizeUnit);
+                    double displayValue = UtilityHelper.CalculateFileSizeAndUnit(_totalSelectionSizeInLibrary, ref sizeUnit);
                     return String.Format(App.GetResourceForKey("Library_Selection_Statistic"), _totalMusicSelectionInLibrary.Count, displayValue.ToString("N2"), sizeUnit);
                 }
             }
