@@ -122,7 +122,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			_currentDeleteFileCount = 0;
 
 			int count = 0;
-			uint _lastResult = 0;
+			uint lastResult = 0;
 			// Songs are sent in batches of max(Count/5, 101), because count always equals
 			// deletedMusics.Count here. For example, 1000 songs go as 5 calls of 200, 300 songs go
 			// as 101, 101, 98, and fewer than 101 songs go as a single call at the end.
@@ -148,20 +148,20 @@ namespace DrateVan.PhonTunes.ViewModel
 
 						if (_selectedPlaylist != null)
 						{
-							_lastResult = _selectedPlaylist.DeleteSongsFromPlayList(_selectedPlaylist.Owner.LibraryType,
+							lastResult = _selectedPlaylist.DeleteSongsFromPlayList(_selectedPlaylist.Owner.LibraryType,
 								deletedMusics.GetRange(0, count), _deleteFile);
 						}
 						else
 						{
-							_lastResult = _selectedLib.RemoveSongs(deletedMusics.GetRange(0, count), _deleteFile);
+							lastResult = _selectedLib.RemoveSongs(deletedMusics.GetRange(0, count), _deleteFile);
 						}
 
 						// The first non-zero result stops the loop. Batches already sent stay
 						// deleted.
-						executeHasError = _lastResult != 0;
+						executeHasError = lastResult != 0;
 						if (executeHasError)
 						{
-							Debug.WriteLineIf(_lastResult != 0,
+							Debug.WriteLineIf(lastResult != 0,
 								string.Format("Failed to delete music file with id {0} on device {1} ", musicToDelete[i],
 								((_selectedPlaylist != null) ? _selectedPlaylist.DeviceId : _selectedLib.DeviceId)));
 							break;
@@ -191,7 +191,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			// that went through. A cancel returns before reaching it.
 			if (_selectedPlaylist != null)
 			{
-				_selectedPlaylist.TraceLog((uint)musicToDelete.Count, _lastResult, (uint)((this._deleteFile) ? 1 : 0));
+				_selectedPlaylist.TraceLog((uint)musicToDelete.Count, lastResult, (uint)((this._deleteFile) ? 1 : 0));
 				_selectedPlaylist.RefreshDevice();
 			}
 			else

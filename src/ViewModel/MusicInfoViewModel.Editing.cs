@@ -180,11 +180,11 @@ namespace DrateVan.PhonTunes.ViewModel
         {
             get
             {
-                DateTime dfault = _originalMusicDataModel.DateLastModified;
+                DateTime lastModified = _originalMusicDataModel.DateLastModified;
                 // The Unix epoch in UTC marks an unknown date and is shown as dashes. A local-kind
                 // value with the same ticks does not compare equal.
-                DateTime dstForDefaultValue = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                if (dfault.Equals(dstForDefaultValue))
+                DateTime unknownDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                if (lastModified.Equals(unknownDate))
                 {
                     return string.Format(App.GetResourceForKey(MUSIC_DM_KEY), "----/--/-- --:--:--");
                 }

@@ -111,21 +111,21 @@ namespace DrateVan.PhonTunes.ViewModel
         {
             get
             {
-                string au = "";
+                string status = "";
                 if (this.IsSuccess)
                 {
-                    au = App.GetResourceForKey("pterr_success");
+                    status = App.GetResourceForKey("pterr_success");
                 }
                 else
                 {
-                    string afailure = App.GetResourceForKey("pterr_failure");
+                    string failureText = App.GetResourceForKey("pterr_failure");
                     // The failure text comes from the resource key "pterr_" plus the low 16 bits
                     // in lowercase hex, e.g. 0x80010003 gives "pterr_3".
                     string strPtErr = string.Format("pterr_{0:x}", _song.iTransferResult & 0x0000ffff);
                     strPtErr = App.GetResourceForKey(strPtErr);
-                    au = string.Format("{0}:{1}",afailure, strPtErr);
+                    status = string.Format("{0}:{1}",failureText, strPtErr);
                 }
-                return au;
+                return status;
             }
             set
             {
