@@ -121,7 +121,7 @@ namespace DrateVan.PhonTunes.ViewModel
 
         #region INotifyPropertyChanged Members
 
-        private PropertyChangedEventHandler pc;
+        private PropertyChangedEventHandler _propertyChanged;
         /// <summary>
         /// The add and remove accessors swap the handler list without a lock: read the current
         /// delegate, build a new combined one and store it only if the field still holds what was
@@ -131,27 +131,27 @@ namespace DrateVan.PhonTunes.ViewModel
         {
             add
             {
-                PropertyChangedEventHandler eh = this.pc;
-                PropertyChangedEventHandler eh2;
+                PropertyChangedEventHandler current = this._propertyChanged;
+                PropertyChangedEventHandler previous;
                 do
                 {
-                    eh2 = eh;
-                    PropertyChangedEventHandler eh3 = (PropertyChangedEventHandler)Delegate.Combine(eh2, value);
-                    eh = Interlocked.CompareExchange(ref this.pc, eh3, eh2);
+                    previous = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange(ref this._propertyChanged, updated, previous);
                 }
-                while (eh != eh2);
+                while (current != previous);
             }
             remove
             {
-                PropertyChangedEventHandler eh = this.pc;
-                PropertyChangedEventHandler eh2;
+                PropertyChangedEventHandler current = this._propertyChanged;
+                PropertyChangedEventHandler previous;
                 do
                 {
-                    eh2 = eh;
-                    PropertyChangedEventHandler eh3 = (PropertyChangedEventHandler)Delegate.Remove(eh2, value);
-                    eh = Interlocked.CompareExchange(ref this.pc, eh3, eh2);
+                    previous = current;
+                    PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange(ref this._propertyChanged, updated, previous);
                 }
-                while (eh != eh2);
+                while (current != previous);
             }
         }
 
@@ -161,8 +161,8 @@ namespace DrateVan.PhonTunes.ViewModel
         /// <param name="propertyName">property name</param>
         void NotifyPropertyChange(string propertyName)
         {
-            if (pc != null)
-                pc(this, new PropertyChangedEventArgs(propertyName));
+            if (_propertyChanged != null)
+                _propertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
         #region commands
