@@ -17,7 +17,7 @@ namespace DrateVan.PhonTunes.ViewModel
         /// The registered name must match the CLR property name exactly, including its spelling, or
         /// XAML bindings go through the wrapper and skip the property system.
         /// </summary>
-        public static readonly DependencyProperty HasCoverPropertyProperty = DependencyProperty.Register("HasCoverPropert", typeof(bool), typeof(MusicInfoViewModel));
+        public static readonly DependencyProperty HasCoverPropertyProperty = DependencyProperty.Register("HasCoverProperty", typeof(bool), typeof(MusicInfoViewModel));
         public static readonly DependencyProperty FileSizePropertyProperty = DependencyProperty.Register("FileSizeProperty", typeof(string), typeof(MusicInfoViewModel));
         public static readonly DependencyProperty FileNamePropertyProperty =  DependencyProperty.Register("FileNameProperty", typeof(string), typeof(MusicInfoViewModel));
         public static readonly DependencyProperty TagModifiedPropertyProperty = DependencyProperty.Register("TagModifiedProperty", typeof(string), typeof(MusicInfoViewModel));
@@ -92,7 +92,7 @@ namespace DrateVan.PhonTunes.ViewModel
             set { SetValue(BitRateProperty, value); }
         }
        
-        public bool HasCoverPropert
+        public bool HasCoverProperty
         {
             get
             {
