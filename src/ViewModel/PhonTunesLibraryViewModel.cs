@@ -275,7 +275,7 @@ namespace DrateVan.PhonTunes.ViewModel
                 {
                     using (SongsView.DeferRefresh())
                     {
-                        SongsView.Filter = GetSelectedPlaylistSongs;
+                        SongsView.Filter = IsInSelectedPlaylist;
                     }
                 }
             }
@@ -285,7 +285,7 @@ namespace DrateVan.PhonTunes.ViewModel
         /// A song passes only if the selected playlist's Songs contains it. With no playlist
         /// selected, nothing passes.
         /// </summary>
-        private bool GetSelectedPlaylistSongs(object obj)
+        private bool IsInSelectedPlaylist(object obj)
         {
             if (_selectedPlaylist == null) 
             {
@@ -647,7 +647,7 @@ namespace DrateVan.PhonTunes.ViewModel
         /// </summary>
         private bool DoSearchInPlaylist(object item)
         {
-            if (GetSelectedPlaylistSongs(item))
+            if (IsInSelectedPlaylist(item))
             {
                 if (string.IsNullOrEmpty(_searchKeyword))
                 {
@@ -846,7 +846,7 @@ namespace DrateVan.PhonTunes.ViewModel
                                     MusicDataModel m = o as MusicDataModel;
                                     if (SelectedPlaylist != null)
                                     {
-                                        if (GetSelectedPlaylistSongs(o))
+                                        if (IsInSelectedPlaylist(o))
                                         {
                                             if (String.Equals(filter.Filter, m.Album, StringComparison.OrdinalIgnoreCase))
                                             {
@@ -873,7 +873,7 @@ namespace DrateVan.PhonTunes.ViewModel
                                     MusicDataModel m = o as MusicDataModel;
                                     if (SelectedPlaylist != null)
                                     {
-                                        if (GetSelectedPlaylistSongs(o))
+                                        if (IsInSelectedPlaylist(o))
                                         {
                                             if (String.Equals(filter.Filter, m.Artist, StringComparison.OrdinalIgnoreCase))
                                             {
