@@ -68,8 +68,7 @@ namespace DrateVan.PhonTunes.ViewModel
         protected override void ExecuteManagementCommand(object sender, DoWorkEventArgs e)
         {
             ExecutingMessage = "Adding music to playlist...";
-            uint result = 0;
-            result = _controller.AddMusicToPlayListInLibrary(_deviceId,
+            uint result = _controller.AddMusicToPlayListInLibrary(_deviceId,
                 _libDataModel.LibraryType,
                 _playlistId, _selectedSongs);
             e.Result = result;
@@ -80,7 +79,7 @@ namespace DrateVan.PhonTunes.ViewModel
             Executing = false;
             // The unboxing cast requires e.Result to be a uint, as set by
             // ExecuteManagementCommand.
-            if ((uint)e.Result == Convert.ToUInt32("0"))
+            if ((uint)e.Result == 0)
             {
                 ExecuteResult = true;
                 ResultMessage = "Add music to playlist succeeed.";

@@ -75,17 +75,17 @@ namespace DrateVan.PhonTunes.ViewModel
 
 			if (isDeletingList)
 			{
-				WindowTitle = (string)App.GetResourceForKey("Title_Delete_Playlist");
+				WindowTitle = App.GetResourceForKey("Title_Delete_Playlist");
 			}
 			else
 			{
-				WindowTitle = (string)App.GetResourceForKey("Title_Delete_Music");
+				WindowTitle = App.GetResourceForKey("Title_Delete_Music");
 			}
 		}
 
 		protected override void ExecuteManagementCommand(object sender, DoWorkEventArgs e)
 		{
-			this.ExecutingMessage = (string)App.GetResourceForKey("Management_Deleting");
+			this.ExecutingMessage = App.GetResourceForKey("Management_Deleting");
 			List<MusicDataModel> musicToDelete = new List<MusicDataModel>();
 			List<MusicDataModel> deletedMusics = new List<MusicDataModel>();
 
@@ -115,14 +115,14 @@ namespace DrateVan.PhonTunes.ViewModel
 			{
 				// Deleting a whole list takes every song, not just the selected ones, and requires
 				// _selectedPlaylist to be non-null.
-				musicToDelete.AddRange(_selectedPlaylist.Songs.Select<MusicDataModel, MusicDataModel>((song) => song));
+				musicToDelete.AddRange(_selectedPlaylist.Songs);
 			}
 
 			_totalFilesToDelete = musicToDelete.Count;
 			_currentDeleteFileCount = 0;
 
 			int count = 0;
-			uint _lastResult = 0;
+			uint lastResult = 0;
 			// Songs are sent in batches of max(Count/5, 101), because count always equals
 			// deletedMusics.Count here. For example, 1000 songs go as 5 calls of 200, 300 songs go
 			// as 101, 101, 98, and fewer than 101 songs go as a single call at the end.
@@ -148,20 +148,20 @@ namespace DrateVan.PhonTunes.ViewModel
 
 						if (_selectedPlaylist != null)
 						{
-							_lastResult = _selectedPlaylist.DeleteSongsFromPlayList(_selectedPlaylist.Owner.LibraryType,
+							lastResult = _selectedPlaylist.DeleteSongsFromPlayList(_selectedPlaylist.Owner.LibraryType,
 								deletedMusics.GetRange(0, count), _deleteFile);
 						}
 						else
 						{
-							_lastResult = _selectedLib.RemoveSongs(deletedMusics.GetRange(0, count), _deleteFile);
+							lastResult = _selectedLib.RemoveSongs(deletedMusics.GetRange(0, count), _deleteFile);
 						}
 
 						// The first non-zero result stops the loop. Batches already sent stay
 						// deleted.
-						executeHasError = _lastResult != 0;
+						executeHasError = lastResult != 0;
 						if (executeHasError)
 						{
-							Debug.WriteLineIf(_lastResult != 0,
+							Debug.WriteLineIf(lastResult != 0,
 								string.Format("Failed to delete music file with id {0} on device {1} ", musicToDelete[i],
 								((_selectedPlaylist != null) ? _selectedPlaylist.DeviceId : _selectedLib.DeviceId)));
 							break;
@@ -191,7 +191,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			// that went through. A cancel returns before reaching it.
 			if (_selectedPlaylist != null)
 			{
-				_selectedPlaylist.TraceLog((uint)musicToDelete.Count, _lastResult, (uint)((this._deleteFile) ? 1 : 0));
+				_selectedPlaylist.TraceLog((uint)musicToDelete.Count, lastResult, (uint)((this._deleteFile) ? 1 : 0));
 				_selectedPlaylist.RefreshDevice();
 			}
 			else
@@ -208,24 +208,24 @@ namespace DrateVan.PhonTunes.ViewModel
 			if (e.Cancelled)
 			{
 				this.ExecuteResult = false;
-				this.ResultMessage = string.Format((string)App.GetResourceForKey("Management_Deleting_Cancelled"), _totalFilesToDelete - _currentDeleteFileCount);
+				this.ResultMessage = string.Format(App.GetResourceForKey("Management_Deleting_Cancelled"), _totalFilesToDelete - _currentDeleteFileCount);
 			}
 			else if (e.Result != null)
 			{
 				if ((bool)e.Result)
 				{
 					this.ExecuteResult = true;
-					this.ResultMessage = (string)App.GetResourceForKey("Management_Deleting_Succeed");
+					this.ResultMessage = App.GetResourceForKey("Management_Deleting_Succeed");
 				}
 				else
 				{
 					this.ExecuteResult = false;
-					this.ResultMessage = (string)App.GetResourceForKey("Management_Deleting_Failed");
+					this.ResultMessage = App.GetResourceForKey("Management_Deleting_Failed");
 				}
 			}
 			// This reuses the CurrentAction created in StartExecutingCore, switching the Cancel
 			// button to Ok.
-			this.CurrentAction.ActionName = (string)App.GetResourceForKey("ActionButton_Ok");
+			this.CurrentAction.ActionName = App.GetResourceForKey("ActionButton_Ok");
 			this.CurrentAction.ActionType = ActionType.Ok;
 			this.CurrentAction.ActionAllowed = true;
 
@@ -236,7 +236,7 @@ namespace DrateVan.PhonTunes.ViewModel
 		{
 			this.Executing = true;
 			this.CurrentAction = new CurrentAction();
-			this.CurrentAction.ActionName = (string)App.GetResourceForKey("ActionButton_Cancel");
+			this.CurrentAction.ActionName = App.GetResourceForKey("ActionButton_Cancel");
 			this.CurrentAction.ActionType = ActionType.Cancel;
 			this.CurrentAction.ActionAllowed = true;
 
@@ -256,7 +256,7 @@ namespace DrateVan.PhonTunes.ViewModel
 			if (this.ExecuteBackgroundWorker.IsBusy)
 			{
 				this.ExecuteBackgroundWorker.CancelAsync();
-				this.ExecutingMessage = (string)App.GetResourceForKey("Management_Deleting_Cancelling");
+				this.ExecutingMessage = App.GetResourceForKey("Management_Deleting_Cancelling");
 				this.CurrentAction.ActionAllowed = false;
 			}
 		}
