@@ -7,7 +7,7 @@
  * zero when the list has run empty. Positions and times are in seconds. It has no clock: the
  * position moves only when it is set, and a song never ends by itself.
  *
- * The functions mirror the declarations in src/player/playerinvoke.cs. Calls on one player are
+ * The functions mirror the declarations in src/player/PlayerInvoke.cs. Calls on one player are
  * to come from one thread (the window's). Song paths are read with util.c of the UILogic
  * stand-in, built in beside this file.
  */
