@@ -38,7 +38,7 @@ namespace DrateVan.PhonTunes
         private MusicDataModel _rightClickedMusic = null;      
         private DownloadTasksManagementUserControl _downloadTasksUserControl = null;
         private WebBrowserMonitor _monitor = null;
-        private WebBrowserOverlayWF wbo;
+        private WebBrowserOverlayWF _browserOverlay;
         private SelectSonglistGroupTypeWindow _groupTypeWindow = null;
         #endregion Member variables
 
@@ -512,19 +512,19 @@ namespace DrateVan.PhonTunes
 
         private void DeviceResizeThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
-            double yTemp = e.HorizontalChange;
+            double horizontalChange = e.HorizontalChange;
             // The thumb sits on the left edge of the pane, which is right-aligned. Dragging left
             // gives a negative HorizontalChange and widens the pane, so the new width is the old
             // width minus the change.
-            if ((this.DeviceZoneLayoutRoot.ActualWidth - yTemp) <= this.DeviceZoneLayoutRoot.MinWidth)
+            if ((this.DeviceZoneLayoutRoot.ActualWidth - horizontalChange) <= this.DeviceZoneLayoutRoot.MinWidth)
             {
                 e.Handled = true;
             }
-            else if ((DeviceZoneLayoutRoot.ActualWidth - yTemp) >= this.ActualWidth - 400 )
+            else if ((DeviceZoneLayoutRoot.ActualWidth - horizontalChange) >= this.ActualWidth - 400 )
             {
                 e.Handled = true;
             }
-            else DeviceZoneLayoutRoot.Width = DeviceZoneLayoutRoot.Width - yTemp;
+            else DeviceZoneLayoutRoot.Width = DeviceZoneLayoutRoot.Width - horizontalChange;
         }
 
         private void MobileDeviceListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -639,12 +639,12 @@ namespace DrateVan.PhonTunes
             {
                 for (int i = 0; i < e.AddedItems.Count; i++)
                 {
-                    MusicDataModel obj = e.AddedItems[i] as MusicDataModel;
-                    if (obj != null)
+                    MusicDataModel music = e.AddedItems[i] as MusicDataModel;
+                    if (music != null)
                     {
                         // Grid selection is copied to the current playlist's selection one song at
                         // a time, so transfers and deletes see the same songs the user selected.
-                        obj.SelectMusicInCurrentPlaylist();
+                        music.SelectMusicInCurrentPlaylist();
                     }
                 }
             }
@@ -653,10 +653,10 @@ namespace DrateVan.PhonTunes
             {
                 for (int i = 0; i < e.RemovedItems.Count; i++)
                 {
-                    MusicDataModel obj = e.RemovedItems[i] as MusicDataModel;
-                    if (obj != null)
+                    MusicDataModel music = e.RemovedItems[i] as MusicDataModel;
+                    if (music != null)
                     {
-                        obj.UnselectMusicInCurrentPlaylist();
+                        music.UnselectMusicInCurrentPlaylist();
                     }
                 }
             }
@@ -1602,8 +1602,8 @@ namespace DrateVan.PhonTunes
             {
                 // The /select switch makes Explorer open the folder with the file highlighted. The
                 // path is quoted so spaces in it are kept.
-                string arg2 = string.Format("/select, \"{0}\"", data.File);
-                Process.Start("explorer.exe", arg2);
+                string arguments = string.Format("/select, \"{0}\"", data.File);
+                Process.Start("explorer.exe", arguments);
             }
         }
 
@@ -1749,9 +1749,9 @@ namespace DrateVan.PhonTunes
 
             // The overlay is a Windows Forms browser drawn above the WPF content, so it has to be
             // hidden explicitly whenever another view is shown.
-            if (wbo != null)
+            if (_browserOverlay != null)
             {
-                wbo.HideBrowser();
+                _browserOverlay.HideBrowser();
             }
         }
 
@@ -1788,9 +1788,9 @@ namespace DrateVan.PhonTunes
                 }
             }
 
-            if (wbo != null)
+            if (_browserOverlay != null)
             {
-                wbo.ShofBrowser();
+                _browserOverlay.ShofBrowser();
             }
         }
 
@@ -1824,16 +1824,16 @@ namespace DrateVan.PhonTunes
                 }
             }
 
-            if (wbo != null)
+            if (_browserOverlay != null)
             {
-                wbo.HideBrowser();
+                _browserOverlay.HideBrowser();
             }
         }
 
         private void LoadBrowserOverlay()
         {
-            wbo = new WebBrowserOverlayWF(WebBrowserHolder);
-            var wb = wbo.WebBrowser;
+            _browserOverlay = new WebBrowserOverlayWF(WebBrowserHolder);
+            var wb = _browserOverlay.WebBrowser;
             wb.Navigate(new Uri(App.GetResourceForKey("Music_Home_Page")));
 
             // The monitor wraps the browser for back, forward, refresh, home and the download task
@@ -1923,7 +1923,7 @@ namespace DrateVan.PhonTunes
                     // failure, including a malformed URI, is shown to the user instead of being
                     // thrown.
                     var escapedUrl = HttpUtility.UrlPathEncode(url);
-                    wbo.WebBrowser.Navigate(escapedUrl);
+                    _browserOverlay.WebBrowser.Navigate(escapedUrl);
                 }
                 catch
                 {
