@@ -705,7 +705,7 @@ namespace DrateVan.PhonTunes
                 }
 
                 // Refresh the header button template.
-                string templateResource = (int)_viewModel.SortDirection == 0 ? "HeaderTemplateArrowUp" : "HeaderTemplateArrowDown";
+                string templateResource = _viewModel.SortDirection == ListSortDirection.Ascending ? "HeaderTemplateArrowUp" : "HeaderTemplateArrowDown";
                 _currentSorterColumnHeader.ContentTemplate = musicGridView.FindResource(templateResource) as DataTemplate;
             }
         }
@@ -941,9 +941,8 @@ namespace DrateVan.PhonTunes
                     {
                         _transferFromLocalViewModel.TargetDevice = _viewModel.DeviceViewModel.SelectedLibrary.LibraryData;
 
-                        // The playlist Id is passed through long only to match the 0L literal. The
-                        // value ends up unchanged as a ulong, and 0 means no playlist.
-                        _transferFromLocalViewModel.DestinationPlaylistId = (ulong)(_viewModel.DeviceViewModel.SelectedLibrary.SelectedPlaylist != null ? (long)_viewModel.DeviceViewModel.SelectedLibrary.SelectedPlaylist.Id : 0L);
+                        // 0 means no playlist.
+                        _transferFromLocalViewModel.DestinationPlaylistId = _viewModel.DeviceViewModel.SelectedLibrary.SelectedPlaylist != null ? _viewModel.DeviceViewModel.SelectedLibrary.SelectedPlaylist.Id : 0;
                     }
                     else
                     {
@@ -1153,8 +1152,6 @@ namespace DrateVan.PhonTunes
 
         private bool ShowDeleteMusicWindow(bool isDeletingWholeList, bool bDeleteFile)
         {
-            bool bRefresh = false;
-
             PhonTunesLibraryViewModel library = _viewModel.DeviceViewModel.SelectedLibrary;
 
             // Deleting uses the selected library and playlist. isDeletingWholeList decides whether
@@ -1166,9 +1163,7 @@ namespace DrateVan.PhonTunes
 
             deleteMusicWindow.ShowDialog();
 
-            bRefresh = viewModel.HasMusicDeleted;
-
-            return bRefresh;
+            return viewModel.HasMusicDeleted;
         }
 
         private void ShowTransferPopupWindow(TransferDialogViewModel transferViewModel)

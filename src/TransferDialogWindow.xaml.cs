@@ -125,7 +125,7 @@ namespace DrateVan.PhonTunes
             // The result page uses the counts kept in the songs state; the event's own counts are
             // only logged.
             total = (uint)_viewModel._transferSongsState.CountResultTotal();
-            failures = (uint)_viewModel._transferSongsState.CountFailNum();
+            failures = _viewModel._transferSongsState.CountFailNum();
 
             // An export that moved every song ends on the page that leads to its folder and, for a
             // trial copy, tells what the trial has left.
