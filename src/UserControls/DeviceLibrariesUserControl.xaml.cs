@@ -279,15 +279,13 @@ namespace DrateVan.PhonTunes.UserControls
         /// </summary>
         private bool ShowDeleteMusicWindow(bool isDeletingWholeList, bool bDeleteFile)
         {
-            bool operationIsCompleted = false;
             PhonTunesLibraryViewModel selectedLibrary = _viewModel.SelectedLibrary;
             DeleteMusicViewModel viewModel = new DeleteMusicViewModel(selectedLibrary.LibraryData, selectedLibrary.SelectedPlaylist, bDeleteFile, isDeletingWholeList);
             DeleteMusicWindow deleteMusicWindow = new DeleteMusicWindow(viewModel);
             deleteMusicWindow.Owner = _parentWindow;
             deleteMusicWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             deleteMusicWindow.ShowDialog();
-            operationIsCompleted = viewModel.HasMusicDeleted;
-            return operationIsCompleted;
+            return viewModel.HasMusicDeleted;
         }
 
         private void QuestionForDeletionMusic(PhonTunesMessageDialogViewModel viewModel)

@@ -134,7 +134,7 @@ namespace DrateVan.PhonTunes.UserControls
             // The menu's DataContext is the song set on right-click in
             // OnMusicItemPreviewMouseRightButtonDown.
             MusicDataModel music = (sender as MenuItem).DataContext as MusicDataModel;
-            PhonTunesLibraryViewModel phonTunesViewModel = _viewModel as PhonTunesLibraryViewModel;
+            PhonTunesLibraryViewModel phonTunesViewModel = _viewModel;
             if (music != null)
             {
 
@@ -142,7 +142,7 @@ namespace DrateVan.PhonTunes.UserControls
                 // ignored silently.
                 if (phonTunesViewModel.SongsViewModel.Contains(music))
                 {
-                    MusicInfoViewModel musicInfoViewModel = new MusicInfoViewModel(phonTunesViewModel.LibraryData.DeviceId, phonTunesViewModel.LibraryType, 0, music as MusicDataModel, true);
+                    MusicInfoViewModel musicInfoViewModel = new MusicInfoViewModel(phonTunesViewModel.LibraryData.DeviceId, phonTunesViewModel.LibraryType, 0, music, true);
                     EditMusicInfoWindow musicInfoWindow = new EditMusicInfoWindow(musicInfoViewModel);
                     musicInfoWindow.Owner = UtilityHelper.FindParentWindow(this);
                     musicInfoWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -160,7 +160,7 @@ namespace DrateVan.PhonTunes.UserControls
         private void OnDeletingMusic(object sender, RoutedEventArgs e)
         {
             PhonTunesMessageDialogViewModel questionForDeletionViewModel = null;
-            PhonTunesLibraryViewModel phoneTunesViewModel = _viewModel as PhonTunesLibraryViewModel;
+            PhonTunesLibraryViewModel phoneTunesViewModel = _viewModel;
             int deleteCount = 0;
 
             if (phoneTunesViewModel != null)
@@ -215,7 +215,7 @@ namespace DrateVan.PhonTunes.UserControls
             // Tag holds the chosen playlist's Id through the menu item style's binding; the cast
             // throws if Tag is not a boxed ulong.
             ulong playlistId = (ulong)(sender as MenuItem).Tag;
-            PhonTunesLibraryViewModel phonTunesViewModel = _viewModel as PhonTunesLibraryViewModel;
+            PhonTunesLibraryViewModel phonTunesViewModel = _viewModel;
             if (phonTunesViewModel != null)
             {
                 AddMusicToPlayListViewModel addMusicToPlayListViewModel = new AddMusicToPlayListViewModel(phonTunesViewModel, playlistId);
@@ -276,8 +276,7 @@ namespace DrateVan.PhonTunes.UserControls
         /// </summary>
         private bool ShowDeleteMusicWindow(bool isDeletingWholeList, bool bDeleteFile)
         {
-            bool bDeletingMusic = false;
-            PhonTunesLibraryViewModel phoneTunesViewModel = _viewModel as PhonTunesLibraryViewModel;
+            PhonTunesLibraryViewModel phoneTunesViewModel = _viewModel;
 
             DeleteMusicViewModel deleteMusicViewModel = new DeleteMusicViewModel(phoneTunesViewModel.LibraryData, phoneTunesViewModel.SelectedPlaylist, bDeleteFile, isDeletingWholeList);
             DeleteMusicWindow deleteMusicWindow = new DeleteMusicWindow(deleteMusicViewModel);
@@ -285,8 +284,7 @@ namespace DrateVan.PhonTunes.UserControls
             deleteMusicWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             deleteMusicWindow.ShowDialog();
 
-            bDeletingMusic = deleteMusicViewModel.HasMusicDeleted;
-            return bDeletingMusic;
+            return deleteMusicViewModel.HasMusicDeleted;
         }
 
         internal void NavigateBack()
