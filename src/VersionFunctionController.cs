@@ -521,10 +521,10 @@ namespace DrateVan.PhonTunes
             /// </summary>
             static readonly int TransferTypeValue = 1;
 
-            private string iRegisterCode;
-            private string iVersion;
-            private string iUpdateMessage;
-            private string iUpdateUrl;
+            private string _majorVersion;
+            private string _latestVersion;
+            private string _build;
+            private string _minorVersion;
 
             #endregion
 
@@ -595,10 +595,8 @@ namespace DrateVan.PhonTunes
             /// </summary>
             public string Build
             {
-                // The build string is stored in a field with an unrelated name; the field names
-                // here do not describe their contents.
-                get { return iUpdateMessage; }
-                set { iUpdateMessage = value; }
+                get { return _build; }
+                set { _build = value; }
             }
 
             /// <summary>
@@ -606,20 +604,20 @@ namespace DrateVan.PhonTunes
             /// </summary>
             public string LatestVersion
             {
-                get { return iVersion; }
-                set { iVersion = value; }
+                get { return _latestVersion; }
+                set { _latestVersion = value; }
             }
 
             public string MajorVersion
             {
-                get { return iRegisterCode; }
-                set { iRegisterCode = value; }
+                get { return _majorVersion; }
+                set { _majorVersion = value; }
             }
 
             public string MinorVersion
             {
-                get { return iUpdateUrl; }
-                set { iUpdateUrl = value; }
+                get { return _minorVersion; }
+                set { _minorVersion = value; }
             }
 
             /// <summary>
