@@ -11,11 +11,11 @@ namespace DrateVan.PhonTunes.UserControls
         public NoDeviceCoverUserControl()
         {
             InitializeComponent();
-            string str1 = App.GetResourceForKey("No_Device_Support_Device_line1");
-            string str2 = App.GetResourceForKey("No_Device_Support_Device");
+            string firstLine = App.GetResourceForKey("No_Device_Support_Device_line1");
+            string secondLine = App.GetResourceForKey("No_Device_Support_Device");
 
             // The two resource lines are joined with a line break into one wrapped tip.
-            this.textNoDeviceTip.Text = str1 + "\r\n" + str2;
+            this.textNoDeviceTip.Text = firstLine + "\r\n" + secondLine;
         }
 
         void SupportHyperlink_Click(object sender, RoutedEventArgs e)
