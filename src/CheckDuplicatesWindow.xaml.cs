@@ -68,7 +68,7 @@ namespace DrateVan.PhonTunes
 
             if (false == e.Succeed)
             {
-                string msg = string.Format("Failed to delete duplicates.");
+                string msg = "Failed to delete duplicates.";
                 (System.Windows.Application.Current as App).NotifyUserWithErrorMessage(msg, MessageType.Failure, App.AppName, MessageDialogButtonType.OK);
             }
         }

@@ -39,7 +39,7 @@ namespace DrateVan.PhonTunes.UserControls
       if (this._contentLoaded)
         return;
       this._contentLoaded = true;
-      Application.LoadComponent((object) this, new Uri("/PhonTunes;component/usercontrols/aboutusercontrol.xaml", UriKind.Relative));
+      Application.LoadComponent(this, new Uri("/PhonTunes;component/usercontrols/aboutusercontrol.xaml", UriKind.Relative));
     }
   }
 }
