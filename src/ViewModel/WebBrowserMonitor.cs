@@ -237,10 +237,8 @@ namespace DrateVan.PhonTunes.ViewModel
             {
                 var urlList = WebBrowserMonitor.GetUrls(_htmlString);
                 List<string> validFileList = new List<string>();
-                string fileUrl;
-                foreach (var articleUrl in urlList)
+                foreach (var fileUrl in urlList)
                 {
-                    fileUrl = articleUrl;
                     // The match is case-sensitive and may fall anywhere in the URL, so ".mp3?x=1"
                     // qualifies but ".MP3" does not; a URL starting with ".mp3" is rejected
                     // because its index is 0.
@@ -257,9 +255,8 @@ namespace DrateVan.PhonTunes.ViewModel
                 if (validFileList.Count > 0)
                 {
 
-                    foreach (var w in validFileList)
+                    foreach (var fileUrl in validFileList)
                     {
-                        fileUrl = w;
                         this.FileUrls.Add(fileUrl);
                     }
                 }
@@ -285,10 +282,8 @@ namespace DrateVan.PhonTunes.ViewModel
                 {
                     var urlList = WebBrowserMonitor.GetUrls(_htmlString);
                     List<string> validFileList = new List<string>();
-                    string fileUrl;
-                    foreach (var articleUrl in urlList)
+                    foreach (var fileUrl in urlList)
                     {
-                        fileUrl = articleUrl;
                         if (fileUrl.IndexOf(".mp3") > 0)
                         {
                             if (!validFileList.Contains(fileUrl))
@@ -300,9 +295,8 @@ namespace DrateVan.PhonTunes.ViewModel
                     if (validFileList.Count > 0)
                     {
 
-                        foreach (var w in validFileList)
+                        foreach (var fileUrl in validFileList)
                         {
-                            fileUrl = w;
                             this.FileUrls.Add(fileUrl);
                         }
                     }
