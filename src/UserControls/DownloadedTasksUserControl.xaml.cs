@@ -132,12 +132,12 @@ namespace DrateVan.PhonTunes.UserControls
      
         private void SelectCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            (this.DownloadingTasksListView as ListView).SelectAll();
+            this.DownloadingTasksListView.SelectAll();
         }
 
         private void SelectCheckBox_UnChecked(object sender, RoutedEventArgs e)
         {
-            (this.DownloadingTasksListView as ListView).UnselectAll();
+            this.DownloadingTasksListView.UnselectAll();
         }      
         /// <summary>
         /// 转换到电脑
