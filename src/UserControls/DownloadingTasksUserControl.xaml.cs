@@ -338,20 +338,20 @@ namespace DrateVan.PhonTunes.UserControls
 			{
 				// The selection is copied first because removing tasks from the queue changes
 				// SelectedItems during the loop.
-				var analysisViewModelList = new List<MusicDownloadViewModel>();
+				var removedTasks = new List<MusicDownloadViewModel>();
 				if (DownloadingTasksListView.SelectedItems.Count > 0)
 				{
 					foreach (MusicDownloadViewModel musicDownloadViewModel in DownloadingTasksListView.SelectedItems)
 					{
-						analysisViewModelList.Add(musicDownloadViewModel);
+						removedTasks.Add(musicDownloadViewModel);
 					}
 				}
 				// Tasks are removed from the end of the copied list until it is empty.
-				while (analysisViewModelList.Count > 0)
+				while (removedTasks.Count > 0)
 				{
-					var lastAnalysisViewModel = analysisViewModelList.Last<MusicDownloadViewModel>();
-					App.DownloadQueue.RemoveTaskFromQueue(lastAnalysisViewModel);
-					analysisViewModelList.Remove(lastAnalysisViewModel);
+					var lastTask = removedTasks.Last<MusicDownloadViewModel>();
+					App.DownloadQueue.RemoveTaskFromQueue(lastTask);
+					removedTasks.Remove(lastTask);
 				}
 				UpdateButtonState();
 				if (ItemCountShouldChanged != null)
