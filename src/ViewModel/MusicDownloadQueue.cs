@@ -331,17 +331,17 @@ namespace DrateVan.PhonTunes.ViewModel
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         private void musicToDownload_DownloadResuming(object sender, EventArgs e)
         {
-            var musicDownloaded = sender as MusicDownloadViewModel;
-            if (musicDownloaded != null)
+            var musicToResume = sender as MusicDownloadViewModel;
+            if (musicToResume != null)
             {
                 // Already waiting in the queue, so it is not enqueued a second time.
                 if (_urlQueue != null)
                 {
                     lock (_urlQueue)
                     {
-                        if (!_urlQueue.Contains(musicDownloaded))
+                        if (!_urlQueue.Contains(musicToResume))
                         {
-                            _urlQueue.Enqueue(musicDownloaded);
+                            _urlQueue.Enqueue(musicToResume);
                         }
                     }
                 }
