@@ -9,7 +9,7 @@ using Xunit;
 namespace DrateVan.PhonTunes.Tests
 {
     /// <summary>
-    /// Music downloads (W3-W5) from the site the tests serve. A new download is named under
+    /// Music downloads from the site the tests serve. A new download is named under
     /// App.DownloadFilePath, and an ended one is recorded by DownloadInfoCache.AddToCache through
     /// the WPF dispatcher; neither runs outside WPF, so the downloads here resume paused ones,
     /// whose files are named already, and are paused again before they end.
