@@ -305,8 +305,8 @@ namespace DrateVan.PhonTunes.DataModel
                 if ( this.Owner.SelectedPlaylist != null )
                 {
                     var targets = from p in this.Owner.PlaylistsViewModel
-                              where !object.Equals(this.Owner.SelectedPlaylist, p) && p.ListType == PlayListType.User
-                              select p;
+                                  where !object.Equals(this.Owner.SelectedPlaylist, p) && p.ListType == PlayListType.User
+                                  select p;
 
                     if ( targets != null )
                     {
@@ -317,8 +317,8 @@ namespace DrateVan.PhonTunes.DataModel
                 }
 
                 var userPlaylists = from p in this.Owner.PlaylistsViewModel
-                           where p.ListType == PlayListType.User
-                           select p;
+                                    where p.ListType == PlayListType.User
+                                    select p;
 
                 if ( userPlaylists != null )
                 {
@@ -339,8 +339,8 @@ namespace DrateVan.PhonTunes.DataModel
                 }
 
                 var userPlaylists = from p in this.Owner.PlaylistsViewModel
-                          where p.ListType == PlayListType.User
-                          select p;
+                                    where p.ListType == PlayListType.User
+                                    select p;
 
                 if ( userPlaylists != null )
                 {

@@ -11,9 +11,9 @@ using Xunit;
 namespace DrateVan.PhonTunes.Tests
 {
     /// <summary>
-    /// Transfers of music files from the disk (T4) and their results (T7). Transfers from a
-    /// library's selection read the songs the library loaded as MusicDataModel, which can't load
-    /// outside WPF.
+    /// Transfers of music files from the disk and their results. Transfers from a library's
+    /// selection read the songs the library loaded as MusicDataModel, which can't load outside
+    /// WPF.
     /// </summary>
     [Collection("Device layer")]
     public class TransferTests
