@@ -1,6 +1,5 @@
 using DrateVan.PhonTunes.DataModel;
 using DrateVan.PhonTunes.PInvoke;
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
